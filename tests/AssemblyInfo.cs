@@ -1,0 +1,4 @@
+using Xunit;
+
+// The stand-ins read their state folders from process-wide environment variables.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]

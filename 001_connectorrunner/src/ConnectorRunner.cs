@@ -125,12 +125,19 @@ namespace connector_runner
 
                 case "SSA":
                     logger.Debug("Calling SSA from the connector runner");
-                    var ssa = new SSA.MainWindow();
-                    ssa.InitSsa();
-                    ssa.ShowDialog();
+                    ShowSsa();
                     break;
             }
 
+        }
+
+        // Mono has no WPF, and a method that names a WPF type fails as a whole, so the window is
+        // shown from a method of its own.
+        private void ShowSsa()
+        {
+            var ssa = new SSA.MainWindow();
+            ssa.InitSsa();
+            ssa.ShowDialog();
         }
 
         /// <summary>

@@ -20,11 +20,3 @@ namespace SW.Common.Helpers
         }
     }
 }
-
-/// <summary>
-/// Files that name ResourceHelper without importing SW.Common.Helpers (ProjectModel.cs) find it here.
-/// </summary>
-public static class ResourceHelper
-{
-    public static string GetResourceString(string key, params object[] args) => SW.Common.Helpers.ResourceHelper.GetResourceString(key, args);
-}

@@ -90,7 +90,7 @@ namespace epdmconnector
             string variablename = null;
             // The field string is split into a property code and, for variables, the variable
             // name, which is returned through the ref argument.
-            var descr = StringUtil.GetPropertyCodeAndVariable<SwPdmFolderProperties>(field, ref variablename);
+            var descr = StringUtil.GetPropertyCodeAndVariable<SwPdmFolderProperties>(field, out variablename);
             switch (descr)
             {
                 case SwPdmFolderProperties.Name:
@@ -368,7 +368,7 @@ namespace epdmconnector
             string fieldname = null;
             foreach (var raw_v in values)
             {
-                var propertyTid = StringUtil.GetPropertyCodeAndVariable<SwPdmFolderProperties>(raw_v.Key, ref fieldname);
+                var propertyTid = StringUtil.GetPropertyCodeAndVariable<SwPdmFolderProperties>(raw_v.Key, out fieldname);
 
                 switch (propertyTid)
                 {

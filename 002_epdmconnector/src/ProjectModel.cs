@@ -11,6 +11,7 @@ using SW.Common.FileReferences;
 using SW.Common.Extensions;
 using SW.Common.Interfaces;
 using SW.Common.Logger;
+using SW.Common.Helpers;
 using SW.Common.Enums;
 
 

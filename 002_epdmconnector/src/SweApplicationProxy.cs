@@ -82,7 +82,7 @@ namespace epdmconnector
                         // object; if none is running, GetActiveObject throws instead of returning
                         // null.
                         _sweInterop =
-                            (EwInteropFactoryX) Marshal.GetActiveObject("EwAPI.EwInteropFactoryX");
+                            GetActiveInteropFactory();
                     }
 
                     if (_sweInterop != null)
@@ -98,6 +98,19 @@ namespace epdmconnector
                 }
 
                 return _sweApplication;
+            }
+        }
+
+        private static EwInteropFactoryX GetActiveInteropFactory()
+        {
+            try
+            {
+                return (EwInteropFactoryX) Marshal.GetActiveObject("EwAPI.EwInteropFactoryX");
+            }
+            catch (Exception e) when (e is NotImplementedException || e is PlatformNotSupportedException)
+            {
+                // No COM on this platform: the application is reached in process.
+                return new EwInteropFactoryX();
             }
         }
 
@@ -203,7 +216,7 @@ namespace epdmconnector
             // The folder of the entry assembly, falling back to this assembly when there is no
             // entry assembly, as a local path converted from the CodeBase URI.
             string applicationStartupPath =
-                new Uri(Path.GetDirectoryName((Assembly.GetEntryAssembly() ?? Assembly.GetExecutingAssembly()).CodeBase)).LocalPath;
+                Path.GetDirectoryName(new Uri((Assembly.GetEntryAssembly() ?? Assembly.GetExecutingAssembly()).CodeBase).LocalPath);
             // GetDirectoryName removes the last segment of the working directory, so the export
             // goes to its parent folder; the API is given the folder with a trailing backslash.
             string outputDir = Path.GetDirectoryName(ProjectsExportDirectory);
@@ -489,8 +502,8 @@ namespace epdmconnector
             if (pdmConfig == null)
             {
                 pdmConfig = new PDMConfig();
-                string applicationStartupPath = new Uri(
-                    Path.GetDirectoryName((Assembly.GetEntryAssembly() ?? Assembly.GetExecutingAssembly()).CodeBase)).LocalPath;
+                string applicationStartupPath = Path.GetDirectoryName(
+                    new Uri((Assembly.GetEntryAssembly() ?? Assembly.GetExecutingAssembly()).CodeBase).LocalPath);
                 string configPath = Path.Combine(applicationStartupPath, CONFIG_NAME);
                 if (!File.Exists(configPath))
                 {
@@ -750,7 +763,7 @@ namespace epdmconnector
                 EwInteropFactoryX interopFactory = null;
                 try
                 {
-                    interopFactory = (EwInteropFactoryX) Marshal.GetActiveObject("EwAPI.EwInteropFactoryX");
+                    interopFactory = GetActiveInteropFactory();
                 }
                 catch (Exception ex)
                 {
@@ -776,7 +789,7 @@ namespace epdmconnector
                 {
                     try
                     {
-                        interopFactory = (EwInteropFactoryX) Marshal.GetActiveObject("EwAPI.EwInteropFactoryX");
+                        interopFactory = GetActiveInteropFactory();
                     }
                     catch (Exception ex)
                     {

@@ -6,8 +6,6 @@ using System;
 
 namespace epdmconnector
 {
-    public enum SweBundleProperties { ID, Tag, TranslatedData, TranslatedDataLang, UserData, Description, DescriptionLang, DBField, SweId };
-
     public class SweBundle : IFieldValueGetter
     {
         private SweDesignModel projectDesign;

@@ -862,7 +862,7 @@ namespace epdmconnector {
         public void ExportAll(bool exportPdf = false) {
             var customPdmConfig = new SW.Common.PDMConfig();
 
-            var exeLocation = new System.Uri(Path.GetDirectoryName((System.Reflection.Assembly.GetEntryAssembly() ?? System.Reflection.Assembly.GetExecutingAssembly()).CodeBase)).LocalPath;
+            var exeLocation = Path.GetDirectoryName(new System.Uri((System.Reflection.Assembly.GetEntryAssembly() ?? System.Reflection.Assembly.GetExecutingAssembly()).CodeBase).LocalPath);
 
             customPdmConfig.LoadFromFile(Path.Combine(exeLocation, "PdmConfig.conf"));
 

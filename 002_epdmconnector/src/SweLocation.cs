@@ -6,8 +6,6 @@ using System;
 
 namespace epdmconnector
 {
-    public enum SweLocationProperties { ID, Tag, TranslatedData, TranslatedDataLang, UserData, Description, DescriptionLang, DBField, TagPath, SweId };
-
     public class SweLocation : IFieldValueGetter
     {
         /// <summary>

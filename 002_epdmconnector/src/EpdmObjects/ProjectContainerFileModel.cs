@@ -1,4 +1,3 @@
-using EpdmInterop;
 using SW.Common;
 using SW.Common.FileReferences;
 using SW.Common.Interfaces;

@@ -1,4 +1,3 @@
-using EpdmInterop;
 using SW.Common.Configs.Sections;
 
 namespace epdmconnector.EpdmObjects

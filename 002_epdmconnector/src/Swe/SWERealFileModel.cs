@@ -157,7 +157,7 @@ namespace epdmconnector.Swe
             // back.
             if (errCode != EwAPI.EwErrorCode.EW_NO_ERROR)
             {
-                log.Warn(
+                bd.Warn(
                     $"{nameof(GetFieldValue)}: Failed to read property {propertyCode} for SWE File {this.SweId}: {errCode}");
             }
 

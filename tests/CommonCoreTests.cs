@@ -37,6 +37,7 @@ public class CommonCoreTests
     {
         Assert.Equal(".swe.cvd", StringUtil.GetFileExtensions(@"C:\lib\ACME_K1.swe.cvd"));
         Assert.Equal("ACME_K1", StringUtil.GetFileNameWithoutExtensions("ACME_K1.swe.cvd"));
+        Assert.Equal("WC-3G1.5", StringUtil.GetFileNameWithoutExtensions("WC-3G1.5.swe.cvd"));
         Assert.Equal("A_B.proj.tewzip", StringUtil.MakeValidFileName("A/B.proj.tewzip"));
         Assert.Matches(StringUtil.ConvertWildcardToRegexp("*.xls"), "report.xls");
         Assert.DoesNotMatch(StringUtil.ConvertWildcardToRegexp("*.xls"), "report.xlsx");

@@ -70,13 +70,22 @@ namespace SW.Common
         }
 
         /// <summary>
+        /// Where the trailing extensions begin: the dots followed by letters only, so that the dot in
+        /// "WC-3G1.5.swe.cvd" stays in the name.
+        /// </summary>
+        private static int ExtensionsStart(string name)
+        {
+            var match = Regex.Match(name, @"(\.[A-Za-z]+)+$");
+            return match.Success ? match.Index : name.Length;
+        }
+
+        /// <summary>
         /// All extensions with the leading dot: "A_B.swe.cvd" gives ".swe.cvd".
         /// </summary>
         public static string GetFileExtensions(string fileName)
         {
             var name = Path.GetFileName(fileName);
-            var pos = name.IndexOf('.');
-            return pos < 0 ? "" : name.Substring(pos);
+            return name.Substring(ExtensionsStart(name));
         }
 
         /// <summary>
@@ -85,8 +94,7 @@ namespace SW.Common
         public static string GetFileNameWithoutExtensions(string fileName)
         {
             var name = Path.GetFileName(fileName);
-            var pos = name.IndexOf('.');
-            return pos < 0 ? name : name.Substring(0, pos);
+            return name.Substring(0, ExtensionsStart(name));
         }
 
         public static string ReplaceCaseInsensitive(string input, string search, string replacement)

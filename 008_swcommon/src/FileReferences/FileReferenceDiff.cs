@@ -16,8 +16,8 @@ namespace SW.Common.FileReferences
         public bool Changed => Added || Removed || OriginalReference.Quantity != ModifiedReference.Quantity;
 
         /// <summary>
-        /// A CAD reference that has no vault file model.
+        /// A CAD reference that has no vault file model, or one linked to no vault file.
         /// </summary>
-        public bool Missing => ModifiedReference != null && ModifiedReference.fileModel == null;
+        public bool Missing => ModifiedReference != null && (ModifiedReference.fileModel == null || ModifiedReference.fileModel.FileId == 0);
     }
 }

@@ -13,6 +13,10 @@ namespace SW.Common.Interfaces
     /// </summary>
     public interface IBaseFileModel
     {
+        /// <summary>
+        /// The vault file's id; 0 while the model is linked to no vault file.
+        /// </summary>
+        int FileId { get; }
     }
 
     /// <summary>

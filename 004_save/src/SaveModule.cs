@@ -99,7 +99,7 @@ namespace save
 		public void CheckLinkWithSWPDM()
 		{
 			projectModel.LinkWithPlm();
-			if (projectModel.RootFolder.State == EpdmModelState.WasRemovedInSWPDM)
+			if (projectModel.RootFolder.State == EpdmModelState.Removed)
 			{
 				if (!AskUser(ResourceHelper.GetResourceString("ProjectFolderNotFound")))
 				{
@@ -112,7 +112,7 @@ namespace save
 			}
 			if (!projectModel.RootFolder.IsLinked)
 			{
-				projectModel.CreateProjectFolder(createStructure: true);
+				projectModel.CreateProjectFolder(interactive: true);
 			}
 			ProjectContainerFileModel projectContainerModel = projectModel.ProjectContainerModel;
 			// With no linked container there is nothing to lock or version yet, so all three
@@ -185,7 +185,7 @@ namespace save
 		[Step("ExportingDataFromSWE", true)]
 		public void ExportingDataFromSWE()
 		{
-			design.ExportAll(isView: false);
+			design.ExportAll(exportPdf: false);
 			// Only the first header is tested for a link, and that decides for all of them. With
 			// no headers, or a null list, the part search is skipped.
 			if (projectModel.BomHeaderModels?.Count() > 0 && projectModel.BomHeaderModels.First().IsLinked)
@@ -193,7 +193,7 @@ namespace save
 				foreach (BomHeaderFileModel bomHeaderModel in projectModel.BomHeaderModels)
 				{
 					base.Logger.Debug("Searching for parts from BOM header '" + bomHeaderModel.FileNameOrDefault + "'");
-					library.SearchPartsFromBOM(bomHeaderModel.EdaBomHeader.ReadEdaBom(ignoreEmptyBom: true, readSubAssemblies: false));
+					library.SearchPartsFromBOM(bomHeaderModel.EdaBomHeader.ReadEdaBom(quantityBom: true, forceRead: false));
 				}
 			}
 		}
@@ -247,7 +247,7 @@ namespace save
 		{
 			try
 			{
-				projectModel.PublishToEpdm(saveProjectContainer: true);
+				projectModel.PublishToEpdm(interactive: true);
 				projectModel.SaveProjectMetadata();
 			}
 			catch (SyncPartsRequiredException)
@@ -281,12 +281,12 @@ namespace save
 					bomHeaderModel.BomDiff = null;
 					bomHeaderModel.PdmBom = null;
 					base.Logger.Debug("Searching for parts from BOM header '" + bomHeaderModel.FileNameOrDefault + "'");
-					library.SearchPartsFromBOM(bomHeaderModel.EdaBomHeader.ReadEdaBom(ignoreEmptyBom: true, readSubAssemblies: false));
+					library.SearchPartsFromBOM(bomHeaderModel.EdaBomHeader.ReadEdaBom(quantityBom: true, forceRead: false));
 				}
 			}
 			// Publishing again after the sync is the only retry. Metadata is saved only once a
 			// publish has succeeded.
-			projectModel.PublishToEpdm(saveProjectContainer: true);
+			projectModel.PublishToEpdm(interactive: true);
 			projectModel.SaveProjectMetadata();
 		}
 

@@ -1,0 +1,82 @@
+using System;
+using System.Linq;
+using epdmconnector;
+using epdmconnector.ModulesCommon;
+using SW.Common.Attributes;
+using SW.Common.Exceptions;
+using SW.Common.Helpers;
+
+namespace undocheckout
+{
+    /// <summary>
+    /// Undoes the check-out of the files of the project open in SWE that the current user holds.
+    /// </summary>
+    public class UndoCheckOutModule : SWPDMModule
+    {
+        private SweDesignModel design;
+
+        private ProjectModel projectModel;
+
+        public override string LoggerComponent => "UndoCheckOut";
+
+        public override string ModuleName => "UndoCheckOut";
+
+        public override void Run(string[] args)
+        {
+            Steps = new Action[]
+            {
+                ConnectingVault,
+                ReadingDesignInformation,
+                CheckLinkWithSWPDM,
+                UndoingCheckOut,
+                Done
+            };
+            base.Run(args);
+        }
+
+        [Step("ConnectingVault", true)]
+        public void ConnectingVault()
+        {
+            ConnectToVault("");
+            design = new SweDesignModel(0, SweConfiguration, null);
+            projectModel = new ProjectModel(epdm, design);
+            CheckForDuplicatedProject(projectModel);
+            projectModel.LinkEdaRootFolder(design.EpdmFileId);
+        }
+
+        [Step("ReadingDesignInformation", true)]
+        public void ReadingDesignInformation()
+        {
+            design.ToProjectModel(projectModel);
+        }
+
+        [Step("CheckLinkWithSWPDM", true)]
+        public void CheckLinkWithSWPDM()
+        {
+            projectModel.LinkWithPlm();
+            if (projectModel.ProjectContainerModel?.IsLinked != true)
+            {
+                ShowWarn(ResourceHelper.GetResourceString("ProjectNotInVault"));
+                throw new UserAbortedException();
+            }
+        }
+
+        [Step("UndoingCheckOut", true)]
+        public void UndoingCheckOut()
+        {
+            // Only this user's check-outs on this computer can be undone from here.
+            var files = projectModel.RootFolder.FileModels.Where(f => f.IsCheckedOutByCurrentUser(false)).ToList();
+            if (files.Count == 0)
+            {
+                ShowInfo(ResourceHelper.GetResourceString("NoFilesCheckedOut"));
+                return;
+            }
+            epdm.UndoFilesCheckout(files);
+        }
+
+        [Step("Done", true)]
+        public void Done()
+        {
+        }
+    }
+}

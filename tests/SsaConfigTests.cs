@@ -1,0 +1,37 @@
+using System;
+using System.IO;
+using System.Linq;
+using epdmconnector;
+using SSA.Helpers;
+using SW.Common;
+using SW.Common.Configs;
+using SW.Common.Configs.Sections;
+using Xunit;
+
+namespace SW.Tests
+{
+    public class SsaConfigTests
+    {
+        /// <summary>The SSA window's start from the vault add-in: the named vault's sections.</summary>
+        private static FieldsConfiguration ProjectFolderFields()
+        {
+            SWPDMConfigManager.Init(ConfigProviderFactory.GetVaultConfigProvider(new EpdmConnectionManager("Demo", 0, new UserInteractionProvider(true))), true);
+            return SWPDMConfigManager.EpdmConfig().Folders["SWEProject"].GetFields();
+        }
+
+        [Fact]
+        public void MappingRulesAddedAndRemovedInTheWindowAreSavedToTheVault()
+        {
+            Environment.SetEnvironmentVariable("PDM_VAULTS_DIR", Path.Combine(Path.GetTempPath(), "ssa-" + Guid.NewGuid().ToString("N")));
+            var renderer = new FieldsMappingRenderer(ProjectFolderFields());
+            renderer.Add(new FieldConfiguration { Name = "Variable:Number", Value = "[PROJECT.Name]", MappingDirection = FieldMappingDirection.FromSweToPdm, Directions = EpdmFieldDirection.Create });
+            renderer.Remove(renderer.Mapping["Description"]);
+            Assert.Equal(4, renderer.Cast<FieldMappingRenderer>().Count());
+            SWPDMConfigManager.SaveSections();
+
+            var fields = ProjectFolderFields();
+            Assert.Equal(new[] { "Variable:Project Name", "Variable:Description", "Name", "Variable:Number" }, fields.Select(f => f.Name));
+            Assert.Equal(EpdmFieldDirection.Create, fields["Variable:Number"].Directions);
+        }
+    }
+}

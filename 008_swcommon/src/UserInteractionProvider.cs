@@ -21,10 +21,22 @@ namespace SW.Common
 
         public UserInteractionProvider(bool interactiveMode)
         {
+            startedInteractive = interactiveMode;
             InteractiveMode = interactiveMode;
         }
 
-        public bool InteractiveMode { get; set; }
+        private readonly bool startedInteractive;
+        private bool interactiveMode;
+
+        /// <summary>
+        /// A provider started without interaction ("interactive=false") stays without it, whatever
+        /// an operation later asks for.
+        /// </summary>
+        public bool InteractiveMode
+        {
+            get => interactiveMode && startedInteractive;
+            set => interactiveMode = value;
+        }
 
         public bool CancellationRequested => progressDialog != null && progressDialog.CancellationRequested;
 

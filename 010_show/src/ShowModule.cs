@@ -1,9 +1,6 @@
 using System;
-using epdmconnector;
 using epdmconnector.ModulesCommon;
 using SW.Common.Attributes;
-using SW.Common.Exceptions;
-using SW.Common.Helpers;
 
 namespace show
 {
@@ -11,15 +8,14 @@ namespace show
     /// Opens the vault at the archive of the project open in SWE, or at its folder when the archive
     /// is not in the vault.
     /// </summary>
-    public class ShowModule : SWPDMModule
+    public class ShowModule : ProjectModule
     {
-        private SweDesignModel design;
-
-        private ProjectModel projectModel;
-
         public override string LoggerComponent => "Show";
 
         public override string ModuleName => "Show";
+
+        // Shown at its folder when the archive is not in the vault, so a linked folder is enough.
+        protected override bool IsInVault => projectModel.RootFolder.IsLinked;
 
         public override void Run(string[] args)
         {
@@ -34,33 +30,6 @@ namespace show
             base.Run(args);
         }
 
-        [Step("ConnectingVault", true)]
-        public void ConnectingVault()
-        {
-            ConnectToVault("");
-            design = new SweDesignModel(0, SweConfiguration, null);
-            projectModel = new ProjectModel(epdm, design);
-            CheckForDuplicatedProject(projectModel);
-            projectModel.LinkEdaRootFolder(design.EpdmFileId);
-        }
-
-        [Step("ReadingDesignInformation", true)]
-        public void ReadingDesignInformation()
-        {
-            design.ToProjectModel(projectModel);
-        }
-
-        [Step("CheckLinkWithSWPDM", true)]
-        public void CheckLinkWithSWPDM()
-        {
-            projectModel.LinkWithPlm();
-            if (!projectModel.RootFolder.IsLinked)
-            {
-                ShowWarn(ResourceHelper.GetResourceString("ProjectNotInVault"));
-                throw new UserAbortedException();
-            }
-        }
-
         [Step("ShowingInSwPDM", true)]
         public void ShowingInSwPDM()
         {
@@ -72,11 +41,6 @@ namespace show
             {
                 projectModel.RootFolder.Show();
             }
-        }
-
-        [Step("Done", true)]
-        public void Done()
-        {
         }
     }
 }

@@ -1,9 +1,7 @@
 using System;
 using System.Linq;
-using epdmconnector;
 using epdmconnector.ModulesCommon;
 using SW.Common.Attributes;
-using SW.Common.Exceptions;
 using SW.Common.Helpers;
 
 namespace undocheckout
@@ -11,12 +9,8 @@ namespace undocheckout
     /// <summary>
     /// Undoes the check-out of the files of the project open in SWE that the current user holds.
     /// </summary>
-    public class UndoCheckOutModule : SWPDMModule
+    public class UndoCheckOutModule : ProjectModule
     {
-        private SweDesignModel design;
-
-        private ProjectModel projectModel;
-
         public override string LoggerComponent => "UndoCheckOut";
 
         public override string ModuleName => "UndoCheckOut";
@@ -34,33 +28,6 @@ namespace undocheckout
             base.Run(args);
         }
 
-        [Step("ConnectingVault", true)]
-        public void ConnectingVault()
-        {
-            ConnectToVault("");
-            design = new SweDesignModel(0, SweConfiguration, null);
-            projectModel = new ProjectModel(epdm, design);
-            CheckForDuplicatedProject(projectModel);
-            projectModel.LinkEdaRootFolder(design.EpdmFileId);
-        }
-
-        [Step("ReadingDesignInformation", true)]
-        public void ReadingDesignInformation()
-        {
-            design.ToProjectModel(projectModel);
-        }
-
-        [Step("CheckLinkWithSWPDM", true)]
-        public void CheckLinkWithSWPDM()
-        {
-            projectModel.LinkWithPlm();
-            if (projectModel.ProjectContainerModel?.IsLinked != true)
-            {
-                ShowWarn(ResourceHelper.GetResourceString("ProjectNotInVault"));
-                throw new UserAbortedException();
-            }
-        }
-
         [Step("UndoingCheckOut", true)]
         public void UndoingCheckOut()
         {
@@ -72,11 +39,6 @@ namespace undocheckout
                 return;
             }
             epdm.UndoFilesCheckout(files);
-        }
-
-        [Step("Done", true)]
-        public void Done()
-        {
         }
     }
 }

@@ -14,12 +14,8 @@ namespace changestate
     /// Moves the vault files of the project open in SWE along a workflow transition the user chooses,
     /// then carries the new values back into SWE.
     /// </summary>
-    public class ChangeStateModule : SWPDMModule
+    public class ChangeStateModule : ProjectModule
     {
-        private SweDesignModel design;
-
-        private ProjectModel projectModel;
-
         private List<BaseFileModel> files;
 
         private IEdmBatchChangeState4 batchChangeState;
@@ -43,33 +39,6 @@ namespace changestate
                 Done
             };
             base.Run(args);
-        }
-
-        [Step("ConnectingVault", true)]
-        public void ConnectingVault()
-        {
-            ConnectToVault("");
-            design = new SweDesignModel(0, SweConfiguration, null);
-            projectModel = new ProjectModel(epdm, design);
-            CheckForDuplicatedProject(projectModel);
-            projectModel.LinkEdaRootFolder(design.EpdmFileId);
-        }
-
-        [Step("ReadingDesignInformation", true)]
-        public void ReadingDesignInformation()
-        {
-            design.ToProjectModel(projectModel);
-        }
-
-        [Step("CheckLinkWithSWPDM", true)]
-        public void CheckLinkWithSWPDM()
-        {
-            projectModel.LinkWithPlm();
-            if (projectModel.ProjectContainerModel?.IsLinked != true)
-            {
-                ShowWarn(ResourceHelper.GetResourceString("ProjectNotInVault"));
-                throw new UserAbortedException();
-            }
         }
 
         [Step("GettingWorkflowTransitions", true)]
@@ -101,11 +70,6 @@ namespace changestate
         public void UpdatingPropertiesToSWE()
         {
             projectModel.SaveToDesign();
-        }
-
-        [Step("Done", true)]
-        public void Done()
-        {
         }
     }
 }

@@ -1,6 +1,5 @@
 using System;
 using System.Linq;
-using epdmconnector;
 using epdmconnector.ModulesCommon;
 using SW.Common.Attributes;
 using SW.Common.Exceptions;
@@ -12,12 +11,8 @@ namespace checkout
     /// Checks out the vault files of the project open in SWE, after the checks the check-in makes
     /// on its archive.
     /// </summary>
-    public class CheckOutModule : SWPDMModule
+    public class CheckOutModule : ProjectModule
     {
-        private SweDesignModel design;
-
-        private ProjectModel projectModel;
-
         public override string LoggerComponent => "CheckOut";
 
         public override string ModuleName => "CheckOut";
@@ -35,33 +30,6 @@ namespace checkout
             base.Run(args);
         }
 
-        [Step("ConnectingVault", true)]
-        public void ConnectingVault()
-        {
-            ConnectToVault("");
-            design = new SweDesignModel(0, SweConfiguration, null);
-            projectModel = new ProjectModel(epdm, design);
-            CheckForDuplicatedProject(projectModel);
-            projectModel.LinkEdaRootFolder(design.EpdmFileId);
-        }
-
-        [Step("ReadingDesignInformation", true)]
-        public void ReadingDesignInformation()
-        {
-            design.ToProjectModel(projectModel);
-        }
-
-        [Step("CheckLinkWithSWPDM", true)]
-        public void CheckLinkWithSWPDM()
-        {
-            projectModel.LinkWithPlm();
-            if (projectModel.ProjectContainerModel?.IsLinked != true)
-            {
-                ShowWarn(ResourceHelper.GetResourceString("ProjectNotInVault"));
-                throw new UserAbortedException();
-            }
-        }
-
         [Step("CheckingOutFiles", true)]
         public void CheckingOutFiles()
         {
@@ -77,11 +45,6 @@ namespace checkout
             }
             // Files already checked out are left as they are.
             epdm.CheckoutFiles(projectModel.RootFolder.FileModels.Where(f => f.IsLinked && !f.CheckedOut).ToList());
-        }
-
-        [Step("Done", true)]
-        public void Done()
-        {
         }
     }
 }

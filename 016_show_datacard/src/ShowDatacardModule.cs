@@ -2,11 +2,8 @@ using System;
 using System.Drawing;
 using System.Windows.Forms;
 using EPDM.Interop.epdm;
-using epdmconnector;
 using epdmconnector.ModulesCommon;
 using SW.Common.Attributes;
-using SW.Common.Exceptions;
-using SW.Common.Helpers;
 
 namespace show_datacard
 {
@@ -14,12 +11,8 @@ namespace show_datacard
     /// Shows the data card of the archive of the project open in SWE, read-only, in a window sized to
     /// the card.
     /// </summary>
-    public class ShowDatacardModule : SWPDMModule
+    public class ShowDatacardModule : ProjectModule
     {
-        private SweDesignModel design;
-
-        private ProjectModel projectModel;
-
         public override string LoggerComponent => "ShowDatacard";
 
         public override string ModuleName => "ShowDatacard";
@@ -37,33 +30,6 @@ namespace show_datacard
             base.Run(args);
         }
 
-        [Step("ConnectingVault", true)]
-        public void ConnectingVault()
-        {
-            ConnectToVault("");
-            design = new SweDesignModel(0, SweConfiguration, null);
-            projectModel = new ProjectModel(epdm, design);
-            CheckForDuplicatedProject(projectModel);
-            projectModel.LinkEdaRootFolder(design.EpdmFileId);
-        }
-
-        [Step("ReadingDesignInformation", true)]
-        public void ReadingDesignInformation()
-        {
-            design.ToProjectModel(projectModel);
-        }
-
-        [Step("CheckLinkWithSWPDM", true)]
-        public void CheckLinkWithSWPDM()
-        {
-            projectModel.LinkWithPlm();
-            if (projectModel.ProjectContainerModel?.IsLinked != true)
-            {
-                ShowWarn(ResourceHelper.GetResourceString("ProjectNotInVault"));
-                throw new UserAbortedException();
-            }
-        }
-
         [Step("ShowingDatacard", true)]
         public void ShowingDatacard()
         {
@@ -78,11 +44,6 @@ namespace show_datacard
                 host.ShowDialog();
             }
             host?.Dispose();
-        }
-
-        [Step("Done", true)]
-        public void Done()
-        {
         }
     }
 }

@@ -1,0 +1,16 @@
+using System.IO;
+using connector_runner;
+using Xunit;
+
+namespace SW.Tests.ProjectModules
+{
+    public class ConnectorRunnerTests : StandInTest
+    {
+        [Fact]
+        public void SaveCommandReachesTheCheckIn()
+        {
+            new ConnectorRunner().Run(new[] { "Save", "interactive=false" });
+            Assert.True(VaultFile("Projects", "Sample project", "Sample project.tewzip").CurrentVersion > 0);
+        }
+    }
+}

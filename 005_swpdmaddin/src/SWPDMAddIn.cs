@@ -154,7 +154,7 @@ namespace swpdm_addin
                 return;
             }
 
-            var swe = new SweApplicationProxy();
+            var swe = new SweApplicationProxy(null, null);
             if (swe == null)
             {
                 throw new IntegrationException("");

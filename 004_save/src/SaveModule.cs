@@ -272,6 +272,7 @@ namespace save
 			// The sync runs without prompts and reads the missing-parts report written by the
 			// failed publish. A second failure here is not caught.
 			new SyncPartsModule().Run(new[] { "interactive=false", "partsfile=" + LibraryModel.MissingPartsReportName() });
+			library = new LibraryModel(epdm, sweLibrary);
 			if (projectModel.BomHeaderModels?.Count() > 0 && projectModel.BomHeaderModels.First().IsLinked)
 			{
 				foreach (BomHeaderFileModel bomHeaderModel in projectModel.BomHeaderModels)
@@ -280,6 +281,7 @@ namespace save
 					// parts that the sync just created, not the results from before the sync.
 					bomHeaderModel.BomDiff = null;
 					bomHeaderModel.PdmBom = null;
+					bomHeaderModel.PdmReferences.Clear();
 					base.Logger.Debug("Searching for parts from BOM header '" + bomHeaderModel.FileNameOrDefault + "'");
 					library.SearchPartsFromBOM(bomHeaderModel.EdaBomHeader.ReadEdaBom(quantityBom: true, forceRead: false));
 				}

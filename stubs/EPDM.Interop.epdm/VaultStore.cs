@@ -8,26 +8,6 @@ using System.Linq;
 using System.Runtime.InteropServices;
 using System.Xml.Linq;
 
-namespace EpdmInterop
-{
-    /// <summary>The folder that holds the vaults: PDM_VAULTS_DIR, else a folder under the local application data.</summary>
-    public static class VaultsLocation
-    {
-        public static string Folder
-        {
-            get
-            {
-                var dir = Environment.GetEnvironmentVariable("PDM_VAULTS_DIR");
-                if (string.IsNullOrEmpty(dir))
-                {
-                    dir = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "PdmVaults");
-                }
-                return dir;
-            }
-        }
-    }
-}
-
 namespace EPDM.Interop.epdm
 {
     internal class VaultStore
@@ -82,7 +62,12 @@ namespace EPDM.Interop.epdm
         /// <summary>All vaults of the state folder; an empty folder first gets the sample vault.</summary>
         public static List<VaultStore> All()
         {
-            var dir = EpdmInterop.VaultsLocation.Folder;
+            // PDM_VAULTS_DIR, else a folder under the local application data.
+            var dir = Environment.GetEnvironmentVariable("PDM_VAULTS_DIR");
+            if (string.IsNullOrEmpty(dir))
+            {
+                dir = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "PdmVaults");
+            }
             Directory.CreateDirectory(dir);
             if (Directory.GetFiles(dir, "*.vault.xml").Length == 0)
             {

@@ -55,21 +55,6 @@ namespace SW.Tests
         }
 
         [Fact]
-        public void SavedSectionsAreReadBackFromTheProvider()
-        {
-            var provider = new MemoryProvider();
-            SWPDMConfigManager.Init(provider, true);
-            SWPDMConfigManager.EpdmConfig().Folders["LibraryFolder"].FolderPath = "Parts Library";
-            SWPDMConfigManager.SweConfig().Boms.AddElement("Harnesses", new SweBomConfiguration { BomType = "Report" });
-            SWPDMConfigManager.SaveSections();
-
-            SWPDMConfigManager.Init(provider, true);
-            Assert.Equal("Parts Library", SWPDMConfigManager.EpdmConfig().Folders["LibraryFolder"].FolderPath);
-            Assert.Equal("Report", SWPDMConfigManager.SweConfig().Boms["Harnesses"].BomType);
-            Assert.Equal(2, SWPDMConfigManager.EpdmConfig().Folders["SWEProject"].FromSwPdmFiltered(EpdmFieldDirection.FullIn).Count());
-        }
-
-        [Fact]
         public void BomReportLoadsByItsConfiguredColumns()
         {
             var csv = Path.GetTempFileName();

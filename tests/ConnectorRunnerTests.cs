@@ -1,4 +1,3 @@
-using System.IO;
 using connector_runner;
 using Xunit;
 
@@ -10,7 +9,7 @@ namespace SW.Tests.ProjectModules
         public void SaveCommandReachesTheCheckIn()
         {
             new ConnectorRunner().Run(new[] { "Save", "interactive=false" });
-            Assert.True(VaultFile("Projects", "Sample project", "Sample project.tewzip").CurrentVersion > 0);
+            Assert.True(Archive().CurrentVersion > 0);
         }
     }
 }

@@ -1,4 +1,3 @@
-using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
@@ -6,11 +5,12 @@ using epdmconnector;
 using SW.Common;
 using SW.Common.Configs;
 using SW.Common.Exceptions;
+using SW.Tests.ProjectModules;
 using Xunit;
 
 namespace SW.Tests
 {
-    public class EpdmConnectorTests
+    public class EpdmConnectorTests : StandInTest
     {
         /// <summary>Answers the overwrite question of a restore as the test says.</summary>
         private class Connection : EpdmConnectionManager
@@ -23,16 +23,6 @@ namespace SW.Tests
             }
 
             public override UserChoice YesNoCancelMsgBox(string message, string yesBtnText = null, string noBtnText = null, string cancelBtnText = null) => Answer;
-        }
-
-        private readonly string vault;
-
-        public EpdmConnectorTests()
-        {
-            var dir = Path.Combine(Path.GetTempPath(), "epdmconnector-" + Guid.NewGuid().ToString("N"));
-            Environment.SetEnvironmentVariable("PDM_VAULTS_DIR", Path.Combine(dir, "vaults"));
-            Environment.SetEnvironmentVariable("SWE_DATA_DIR", Path.Combine(dir, "swe"));
-            vault = Path.Combine(dir, "vaults", "Demo");
         }
 
         /// <summary>The save job's calls, without prompts; with a library the BOM lines are linked to its parts.</summary>
@@ -61,7 +51,7 @@ namespace SW.Tests
 
             var project = CheckIn(new Connection());
 
-            var folder = Path.Combine(vault, "Projects", "E-Sample project");
+            var folder = Path.Combine(Dir, "vaults", "Demo", "Projects", "E-Sample project");
             Assert.Equal(folder, project.RootFolder.LocalPath);
             Assert.True(File.Exists(Path.Combine(folder, "Sample project.tewzip")));
             Assert.True(File.Exists(Path.Combine(folder, "Sample project.pdf")));

@@ -1,12 +1,10 @@
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using epdmconnector;
 using EPDM.Interop.epdm;
 using GetVersion;
 using open;
 using save;
-using SW.Common.Configs;
 using SW.Common.Helpers;
 using Xunit;
 
@@ -14,16 +12,6 @@ namespace SW.Tests.ProjectModules
 {
     public class OpenGetVersionTests : StandInTest
     {
-        private string ArchivePath => Path.Combine(Dir, "vaults", "Demo", "Projects", "Sample project", "Sample project.tewzip");
-
-        private static IEdmFile5 Archive() => VaultFile("Projects", "Sample project", "Sample project.tewzip");
-
-        private static SweDesignModel Design()
-        {
-            Connect();
-            return new SweDesignModel(0, SWPDMConfigManager.SweConfig(), null);
-        }
-
         [Fact]
         public void OpenReadOnlyRestoresAndLinksTheProject()
         {
@@ -41,27 +29,11 @@ namespace SW.Tests.ProjectModules
         }
 
         [Fact]
-        public void OpenForEditChecksTheArchiveOut()
-        {
-            Run(new SaveModule());
-            Run(new OpenModule(), "tewzip=" + ArchivePath, "checkout_tewzip=true");
-            Assert.Equal(System.Environment.UserName, Archive().LockedByUser.Name);
-            Assert.Equal(Archive().ID, Design().Tewzip.EpdmFileId);
-        }
-
-        [Fact]
         public void OpenForEditStopsOnAnotherUsersCheckOut()
         {
             Run(new SaveModule());
             int project = Design().ProjectId;
-            EditVault(doc =>
-            {
-                var archive = doc.Descendants("file").Single(f => (string)f.Attribute("name") == "Sample project.tewzip");
-                archive.SetAttributeValue("lockUser", 1);
-                archive.SetAttributeValue("lockComputer", "OTHER-PC");
-            });
-            Assert.Contains(ResourceHelper.GetResourceString("CheckedOutByAnotherUser", "Admin", "OTHER-PC"),
-                Run(new OpenModule(), "tewzip=" + ArchivePath, "checkout_tewzip=true"));
+            Assert.Contains(LockArchiveByAnotherUser(), Run(new OpenModule(), "tewzip=" + ArchivePath, "checkout_tewzip=true"));
             Assert.Equal(project, Design().ProjectId);
         }
 

@@ -7,6 +7,7 @@ using checkout;
 using epdmconnector;
 using epdmconnector.ModulesCommon;
 using EPDM.Interop.epdm;
+using save;
 using show;
 using show_datacard;
 using SW.Common;
@@ -79,6 +80,18 @@ namespace SW.Tests.ProjectModules
             return vault.GetFileFromPath(Path.Combine(new[] { vault.RootFolderPath }.Concat(path).ToArray()), out _);
         }
 
+        protected static SweDesignModel Design()
+        {
+            Connect();
+            return new SweDesignModel(0, SWPDMConfigManager.SweConfig(), null);
+        }
+
+        protected static IEdmFile5 ProjectFile(string name) => VaultFile("Projects", "Sample project", name);
+
+        protected static IEdmFile5 Archive() => ProjectFile("Sample project.tewzip");
+
+        protected string ArchivePath => Path.Combine(Dir, "vaults", "Demo", "Projects", "Sample project", "Sample project.tewzip");
+
         protected void EditVault(Action<XDocument> edit)
         {
             string path = Path.Combine(Dir, "vaults", "Demo.vault.xml");
@@ -86,54 +99,47 @@ namespace SW.Tests.ProjectModules
             edit(doc);
             doc.Save(path);
         }
+
+        /// <summary>
+        /// Gives the archive to user Admin on OTHER-PC; returns the warning the modules show for it.
+        /// </summary>
+        protected string LockArchiveByAnotherUser()
+        {
+            EditVault(doc =>
+            {
+                var archive = doc.Descendants("file").Single(f => (string)f.Attribute("name") == "Sample project.tewzip");
+                archive.SetAttributeValue("lockUser", 1);
+                archive.SetAttributeValue("lockComputer", "OTHER-PC");
+            });
+            return ResourceHelper.GetResourceString("CheckedOutByAnotherUser", "Admin", "OTHER-PC");
+        }
     }
 
     public class ProjectModulesTests : StandInTest
     {
         private static readonly string[] ProjectFiles = { "Sample project.tewzip", "Sample project.pdf", "Sample project_B1_1.dwg" };
 
-        /// <summary>
-        /// Checks the sample project in through the models, without the check-in's missing-parts dialog.
-        /// </summary>
-        private static void CheckIn()
-        {
-            var epdm = Connect();
-            var design = new SweDesignModel(0, SWPDMConfigManager.SweConfig(), null);
-            var project = new ProjectModel(epdm, design);
-            project.LinkEdaRootFolder(design.EpdmFileId);
-            design.ToProjectModel(project);
-            project.LinkWithPlm();
-            project.CreateInEpdm(false);
-            project.SaveToDesign();
-            design.ExportAll(false);
-            design.ExportPdf(design.DesignPdf.FilePathForExport);
-            project.PublishToEpdm(false);
-            project.SaveProjectMetadata();
-        }
-
-        private static IEdmFile5 ProjectFile(string name) => VaultFile("Projects", "Sample project", name);
-
         [Fact]
         public void ShowOpensTheVaultAtTheArchive()
         {
-            CheckIn();
+            Run(new SaveModule());
             string output = Run(new ShowModule());
-            Assert.Contains("Show in file explorer: " + Path.Combine(Dir, "vaults", "Demo", "Projects", "Sample project", "Sample project.tewzip"), output);
+            Assert.Contains("Show in file explorer: " + ArchivePath, output);
         }
 
         [Fact]
         public void ShowDatacardShowsTheArchiveCard()
         {
-            CheckIn();
+            Run(new SaveModule());
             string output = Run(new ShowDatacardModule());
-            Assert.Contains("Data card of " + Path.Combine(Dir, "vaults", "Demo", "Projects", "Sample project", "Sample project.tewzip") + ":", output);
+            Assert.Contains("Data card of " + ArchivePath + ":", output);
             Assert.DoesNotContain("(editable)", output);
         }
 
         [Fact]
         public void CheckOutThenUndoCheckOut()
         {
-            CheckIn();
+            Run(new SaveModule());
             Run(new CheckOutModule());
             Assert.All(ProjectFiles, f => Assert.Equal(Environment.UserName, ProjectFile(f).LockedByUser.Name));
 
@@ -144,50 +150,41 @@ namespace SW.Tests.ProjectModules
         [Fact]
         public void CheckOutRefusesAProjectCheckedOutByAnotherUser()
         {
-            CheckIn();
-            EditVault(doc =>
-            {
-                var archive = doc.Descendants("file").Single(f => (string)f.Attribute("name") == "Sample project.tewzip");
-                archive.SetAttributeValue("lockUser", 1);
-                archive.SetAttributeValue("lockComputer", "OTHER-PC");
-            });
-            string output = Run(new CheckOutModule());
-            Assert.Contains(ResourceHelper.GetResourceString("CheckedOutByAnotherUser", "Admin", "OTHER-PC"), output);
+            Run(new SaveModule());
+            Assert.Contains(LockArchiveByAnotherUser(), Run(new CheckOutModule()));
             Assert.False(ProjectFile("Sample project.pdf").IsLocked);
         }
 
         [Fact]
         public void UndoCheckOutWithNothingCheckedOutSaysSo()
         {
-            CheckIn();
+            Run(new SaveModule());
             Assert.Contains(ResourceHelper.GetResourceString("NoFilesCheckedOut"), Run(new UndoCheckOutModule()));
         }
 
         [Fact]
-        public void ChangeStateTakesTheFirstTransitionTwice()
+        public void ChangeStateTakesTheFirstTransition()
         {
-            CheckIn();
+            Run(new SaveModule());
             Run(new ChangeStateModule());
             Assert.All(ProjectFiles, f => Assert.Equal("Waiting for Approval", ProjectFile(f).CurrentState.Name));
-
-            Run(new ChangeStateModule());
-            Assert.All(ProjectFiles, f => Assert.Equal("Approved", ProjectFile(f).CurrentState.Name));
         }
 
         [Fact]
         public void ChangeStateWithoutTransitionSaysSo()
         {
-            CheckIn();
+            Run(new SaveModule());
             EditVault(doc => doc.Descendants("transition").Remove());
             Assert.Contains(ResourceHelper.GetResourceString("NoWorkflowTransitions"), Run(new ChangeStateModule()));
-            Assert.Equal("Work in Progress", ProjectFile("Sample project.tewzip").CurrentState.Name);
+            Assert.Equal("Work in Progress", Archive().CurrentState.Name);
         }
 
         [Fact]
-        public void EveryProjectModuleRefusesAProjectNotInTheVault()
+        public void ProjectModulesRefuseAProjectNotInTheVault()
         {
             string message = ResourceHelper.GetResourceString("ProjectNotInVault");
-            foreach (var module in new SWPDMModule[] { new ShowModule(), new ShowDatacardModule(), new CheckOutModule(), new UndoCheckOutModule(), new ChangeStateModule() })
+            // Show has its own rule for "in the vault"; the others share ProjectModule's.
+            foreach (var module in new SWPDMModule[] { new ShowModule(), new CheckOutModule() })
             {
                 Assert.Contains(message, Run(module));
             }

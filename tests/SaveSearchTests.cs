@@ -1,12 +1,9 @@
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using epdmconnector;
 using EPDM.Interop.epdm;
 using save;
 using search;
-using SW.Common.Configs;
-using SW.Common.Helpers;
 using Xunit;
 
 namespace SW.Tests.ProjectModules
@@ -14,14 +11,6 @@ namespace SW.Tests.ProjectModules
     public class SaveSearchTests : StandInTest
     {
         private string ProjectFolder => Path.Combine(Dir, "vaults", "Demo", "Projects", "Sample project");
-
-        private static IEdmFile5 Archive() => VaultFile("Projects", "Sample project", "Sample project.tewzip");
-
-        private static SweDesignModel Design()
-        {
-            Connect();
-            return new SweDesignModel(0, SWPDMConfigManager.SweConfig(), null);
-        }
 
         [Fact]
         public void CheckInAddsTheProjectAndLinksItsMetadata()
@@ -72,13 +61,7 @@ namespace SW.Tests.ProjectModules
         public void CheckInStopsOnAnotherUsersCheckOut()
         {
             Run(new SaveModule());
-            EditVault(doc =>
-            {
-                var archive = doc.Descendants("file").Single(f => (string)f.Attribute("name") == "Sample project.tewzip");
-                archive.SetAttributeValue("lockUser", 1);
-                archive.SetAttributeValue("lockComputer", "OTHER-PC");
-            });
-            Assert.Contains(ResourceHelper.GetResourceString("CheckedOutByAnotherUser", "Admin", "OTHER-PC"), Run(new SaveModule()));
+            Assert.Contains(LockArchiveByAnotherUser(), Run(new SaveModule()));
             Assert.Equal(1, Archive().CurrentVersion);
             Assert.Equal("Admin", Archive().LockedByUser.Name);
         }

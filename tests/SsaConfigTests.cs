@@ -1,16 +1,15 @@
-using System;
-using System.IO;
 using System.Linq;
 using epdmconnector;
 using SSA.Helpers;
 using SW.Common;
 using SW.Common.Configs;
 using SW.Common.Configs.Sections;
+using SW.Tests.ProjectModules;
 using Xunit;
 
 namespace SW.Tests
 {
-    public class SsaConfigTests
+    public class SsaConfigTests : StandInTest
     {
         /// <summary>The SSA window's start from the vault add-in: the named vault's sections.</summary>
         private static FieldsConfiguration ProjectFolderFields()
@@ -22,7 +21,6 @@ namespace SW.Tests
         [Fact]
         public void MappingRulesAddedAndRemovedInTheWindowAreSavedToTheVault()
         {
-            Environment.SetEnvironmentVariable("PDM_VAULTS_DIR", Path.Combine(Path.GetTempPath(), "ssa-" + Guid.NewGuid().ToString("N")));
             var renderer = new FieldsMappingRenderer(ProjectFolderFields());
             renderer.Add(new FieldConfiguration { Name = "Variable:Number", Value = "[PROJECT.Name]", MappingDirection = FieldMappingDirection.FromSweToPdm, Directions = EpdmFieldDirection.Create });
             renderer.Remove(renderer.Mapping["Description"]);

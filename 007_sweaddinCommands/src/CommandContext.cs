@@ -1,17 +1,9 @@
-using EwAPI;
-
 namespace swe_addin.Commands
 {
     /// <summary>
-    /// What SWE passes to a command when it runs it.
+    /// What a command is run with; the commands read nothing from it.
     /// </summary>
     public class CommandContext
     {
-        public CommandContext(EwCommandContextX commandContextX)
-        {
-            CommandContextX = commandContextX;
-        }
-
-        public EwCommandContextX CommandContextX { get; }
     }
 }

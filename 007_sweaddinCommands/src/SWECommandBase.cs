@@ -38,9 +38,9 @@ namespace swe_addin.Commands
         {
             try
             {
-                arguments = context.getArguments(out var errorCode) ?? "";
+                arguments = context.getArguments(out _) ?? "";
                 logger.Debug($"Running {GetCommandName()} {arguments}");
-                RunCommand(new CommandContext(context));
+                RunCommand(new CommandContext());
                 return EwErrorCode.EW_NO_ERROR;
             }
             catch (Exception e)

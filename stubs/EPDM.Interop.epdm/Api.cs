@@ -14,8 +14,8 @@ namespace EPDM.Interop.epdm
     public enum EdmAddCmdResFlags { EdmAddCmdRes_Skip = 1, EdmAddCmdRes_Overwrite = 2 }
     public enum EdmUnlockOpReply { EdmUnlockReply_Retry = 1, EdmUnlockReply_Abort = 2 }
     public enum EdmUnlockOpMsg { EdmUnlockOp_LockedByOtherUser = 1, EdmUnlockOp_LocalFileMissing }
-    public enum EdmUnlockEvent { EdmUnlockEvent_CheckIn = 1 }
-    public enum EdmUnlockEventMsg { EdmUnlockEventMsg_CheckIn = 1 }
+    public enum EdmUnlockEvent { }
+    public enum EdmUnlockEventMsg { }
     public enum EdmProgressType { EdmProgress_Files = 1 }
     public enum EdmCmdType { EdmCmd_Menu = 1 }
     public enum EdmBomFlag { EdmBf_ShowSelected = 1 }
@@ -36,22 +36,16 @@ namespace EPDM.Interop.epdm
         public int mlAddInVersion; public int mlRequiredVersionMajor; public int mlRequiredVersionMinor;
     }
     public struct EdmUnlockErrInfo { public int mlID; public string mbsVarName; }
-    public struct EdmChangeStateTransitionInfo
-    {
-        public int mlTransitionID; public string mbsTransitionName;
-        public int mlDestStateID; public string mbsDestStateName;
-    }
+    public struct EdmChangeStateTransitionInfo { public string mbsTransitionName; }
 
     public interface IEdmObject5 { int ID { get; } string Name { get; } }
     public interface IEdmPos5 { bool IsNull { get; } }
-    public interface IEdmUser5 : IEdmObject5 { }
-    public interface IEdmUser10 : IEdmUser5 { }
+    public interface IEdmUser10 : IEdmObject5 { }
     public interface IEdmState5 : IEdmObject5 { }
     public interface IEdmVariable5 : IEdmObject5 { }
     public interface IEdmStrLst5 { IEdmPos5 GetHeadPosition(); string GetNext(IEdmPos5 pos); }
     public interface IEdmSerNoValue { string Value { get; } }
-    public interface IEdmVersion5 { int VersionNo { get; } string Comment { get; } DateTime VersionDate { get; } }
-    public interface IEdmVersion8 : IEdmVersion5 { }
+    public interface IEdmVersion8 { int VersionNo { get; } string Comment { get; } }
 
     public interface IEdmVault5
     {
@@ -65,7 +59,7 @@ namespace EPDM.Interop.epdm
         IEdmObject5 GetObject(EdmObjectType eType, int lObjectID);
         IEdmFile5 GetFileFromPath(string bsPath, out IEdmFolder5 ppoRetParentFolder);
         IEdmFolder5 GetFolderFromPath(string bsPath);
-        IEdmSearch5 CreateSearch();
+        IEdmSearch9 CreateSearch();
         IEdmDictionary5 GetDictionary(string bsName, bool bCreate);
         void GetErrorString(int hCode, out string pbsErrorName, out string pbsErrorDescription);
         IEdmStrLst5 BrowseForFile(int lParentWnd, int lEdmBrowseFlags, string bsFilter, string bsDefaultExtension, string bsDefaultFileName, string bsStartPath, string bsCaption);
@@ -88,12 +82,12 @@ namespace EPDM.Interop.epdm
         IEdmPos5 GetFirstVariablePosition();
         IEdmVariable5 GetNextVariable(IEdmPos5 poPos);
     }
-    public interface IEdmUserMgr9 { IEdmUser5 GetLoggedInUser(); }
+    public interface IEdmUserMgr9 { IEdmUser10 GetLoggedInUser(); }
 
     public interface IEdmFile5 : IEdmObject5
     {
         bool IsLocked { get; }
-        IEdmUser5 LockedByUser { get; }
+        IEdmUser10 LockedByUser { get; }
         int LockedByUserID { get; }
         string LockedOnComputer { get; }
         int CurrentVersion { get; }
@@ -106,7 +100,7 @@ namespace EPDM.Interop.epdm
         void Refresh();
         int GetLocalVersionNo(ref object oFolderIDorPath);
         void GetFileCopy(int lParentWnd, ref object poVersionNoOrRevisionName, ref object poPathOrFolderID, int lEdmGetFlags, string bsNewName);
-        IEdmReference5 GetReferenceTree(int lParentFolderID, int lVersion);
+        IEdmReference11 GetReferenceTree(int lParentFolderID, int lVersion);
     }
     public interface IEdmFile6 : IEdmFile5 { void Move(int lParentWnd, int lSrcFolderID, int lDestFolderID, int lEdmMoveFlags); }
     public interface IEdmFile7 : IEdmFile6
@@ -131,11 +125,10 @@ namespace EPDM.Interop.epdm
     }
     public interface IEdmFolder10 : IEdmFolder5
     {
-        IEdmCardView5 CreateCardView2(int lFileID, int lParentWnd, int lX, int lY, IEdmCallback poCallback, int lEdmCardViewFlags);
+        IEdmCardView63 CreateCardView2(int lFileID, int lParentWnd, int lX, int lY, IEdmCallback poCallback, int lEdmCardViewFlags);
     }
 
-    public interface IEdmSearch5 { }
-    public interface IEdmSearch7 : IEdmSearch5 { void LaunchApp(int lParentWnd, string bsSearchName, object oStartFolder, int lFlags); }
+    public interface IEdmSearch7 { void LaunchApp(int lParentWnd, string bsSearchName, object oStartFolder, int lFlags); }
     public interface IEdmSearch9 : IEdmSearch7
     {
         bool FindFiles { get; set; }
@@ -207,7 +200,7 @@ namespace EPDM.Interop.epdm
     public interface IEdmEnumeratorVersion5
     {
         IEdmPos5 GetFirstVersionPosition();
-        IEdmVersion5 GetNextVersion(IEdmPos5 poPos);
+        IEdmVersion8 GetNextVersion(IEdmPos5 poPos);
     }
     public interface IEdmEnumeratorVariable5
     {
@@ -225,14 +218,13 @@ namespace EPDM.Interop.epdm
         void RemoveReference(int lFileID, int lFolderID);
         void AddReference3(int lFileID, int lFolderID, int lQuantity, bool bAllowDuplicates);
     }
-    public interface IEdmReference5 { }
-    public interface IEdmReference11 : IEdmReference5
+    public interface IEdmReference11
     {
         int FileID { get; }
         int VersionLocal { get; }
         int VersionRef { get; }
         IEdmPos5 GetFirstChildPosition4(ref string pbsProjectName, bool bIsTopParent, bool bPermitReadLocal, bool bGetSuppressed, int lEdmRefFlags, string bsConfiguration, int lVersion);
-        IEdmReference5 GetNextChild(IEdmPos5 poPos);
+        IEdmReference11 GetNextChild(IEdmPos5 poPos);
     }
     public interface IEdmBom : IEdmObject5 { IEdmBomView GetView(int lVersionNo); }
     public interface IEdmBomView { void GetRows(out object[] ppoRows); }
@@ -241,8 +233,7 @@ namespace EPDM.Interop.epdm
         string GetPathName();
         void GetVar(int lVariableID, EdmBomColumnType eColumnType, out object poValue, out object poComputedValue, out string pbsConfiguration, out bool pbReadOnly);
     }
-    public interface IEdmCardView5 { }
-    public interface IEdmCardView63 : IEdmCardView5
+    public interface IEdmCardView63
     {
         void SetFocus(ref object poCtrl);
         void Update(EdmCardViewUpdateType eType, ref object poArg);

@@ -101,7 +101,7 @@ namespace EPDM.Interop.epdm
             return (IEdmFolder5)Wrap(S.FolderAt(bsPath));
         }
 
-        public IEdmSearch5 CreateSearch()
+        public IEdmSearch9 CreateSearch()
         {
             return new VaultSearch(this);
         }
@@ -207,7 +207,7 @@ namespace EPDM.Interop.epdm
             return (IEdmVariable5)((Pos)poPos).Next();
         }
 
-        public IEdmUser5 GetLoggedInUser()
+        public IEdmUser10 GetLoggedInUser()
         {
             return User(S.CurrentUser);
         }

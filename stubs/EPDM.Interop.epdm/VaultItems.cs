@@ -51,12 +51,12 @@ namespace EPDM.Interop.epdm
     }
 
     /// <summary>Variables of a file or folder; written values are kept until Flush commits them.</summary>
-    internal abstract class VarItem : IEdmEnumeratorVariable10
+    internal class VarItem : IEdmEnumeratorVariable10
     {
         protected readonly EdmVault5Class V;
         readonly Dictionary<string, object> _pending = new Dictionary<string, object>(StringComparer.OrdinalIgnoreCase);
 
-        protected VarItem(EdmVault5Class vault, int id)
+        public VarItem(EdmVault5Class vault, int id)
         {
             V = vault;
             ID = id;
@@ -108,11 +108,6 @@ namespace EPDM.Interop.epdm
         }
     }
 
-    internal class FileVariables : VarItem
-    {
-        public FileVariables(EdmVault5Class vault, int id) : base(vault, id) { }
-    }
-
     internal class VaultFolder : VarItem, IEdmFolder10, IEdmSearchResult5
     {
         public VaultFolder(EdmVault5Class vault, int id) : base(vault, id) { }
@@ -154,7 +149,7 @@ namespace EPDM.Interop.epdm
 
         public void Refresh() { }
 
-        public IEdmCardView5 CreateCardView2(int lFileID, int lParentWnd, int lX, int lY, IEdmCallback poCallback, int lEdmCardViewFlags)
+        public IEdmCardView63 CreateCardView2(int lFileID, int lParentWnd, int lX, int lY, IEdmCallback poCallback, int lEdmCardViewFlags)
         {
             return S.Item(lFileID)?.Name == "file" ? new CardView(V, lFileID) : null;
         }
@@ -182,7 +177,7 @@ namespace EPDM.Interop.epdm
 
         public bool IsLocked => E?.Attribute("lockUser") != null;
 
-        public IEdmUser5 LockedByUser => IsLocked ? V.User(LockedByUserID) : null;
+        public IEdmUser10 LockedByUser => IsLocked ? V.User(LockedByUserID) : null;
 
         public int LockedByUserID => (int?)E?.Attribute("lockUser") ?? 0;
 
@@ -243,7 +238,7 @@ namespace EPDM.Interop.epdm
             S.Save();
         }
 
-        public IEdmReference5 GetReferenceTree(int lParentFolderID, int lVersion) => new ReferenceNode(V, ID, 0);
+        public IEdmReference11 GetReferenceTree(int lParentFolderID, int lVersion) => new ReferenceNode(V, ID, 0);
 
         public void Move(int lParentWnd, int lSrcFolderID, int lDestFolderID, int lEdmMoveFlags)
         {
@@ -264,7 +259,7 @@ namespace EPDM.Interop.epdm
             S.Save();
         }
 
-        public IEdmEnumeratorVariable5 GetEnumeratorVariable(string bsCompletePathName) => new FileVariables(V, ID);
+        public IEdmEnumeratorVariable5 GetEnumeratorVariable(string bsCompletePathName) => new VarItem(V, ID);
 
         public void GetDerivedBOMs(out EdmBomInfo[] ppoDerivedBOMs)
         {
@@ -280,7 +275,7 @@ namespace EPDM.Interop.epdm
 
         public IEdmPos5 GetFirstVersionPosition() => new Pos(Existing.Elements("version").Select(x => new VaultVersion(x)));
 
-        public IEdmVersion5 GetNextVersion(IEdmPos5 poPos) => (IEdmVersion5)((Pos)poPos).Next();
+        public IEdmVersion8 GetNextVersion(IEdmPos5 poPos) => (IEdmVersion8)((Pos)poPos).Next();
 
         public IEdmPos5 GetFirstRefPosition() => new Pos(Existing.Elements("ref").Select(r => (object)new[] { (int)r.Attribute("id"), (int)r.Attribute("qty") }));
 
@@ -321,12 +316,10 @@ namespace EPDM.Interop.epdm
         {
             VersionNo = (int)version.Attribute("no");
             Comment = (string)version.Attribute("comment");
-            VersionDate = (DateTime)version.Attribute("date");
         }
 
         public int VersionNo { get; }
         public string Comment { get; }
-        public DateTime VersionDate { get; }
     }
 
     /// <summary>A node of a file's reference tree: the root file, or a child with the version its parent recorded.</summary>
@@ -352,7 +345,7 @@ namespace EPDM.Interop.epdm
             return new Pos(holder.Elements("ref").Select(r => new ReferenceNode(V, (int)r.Attribute("id"), (int?)r.Attribute("ver") ?? 0)));
         }
 
-        public IEdmReference5 GetNextChild(IEdmPos5 poPos) => (IEdmReference5)((Pos)poPos).Next();
+        public IEdmReference11 GetNextChild(IEdmPos5 poPos) => (IEdmReference11)((Pos)poPos).Next();
     }
 
     /// <summary>A derived BOM: named rows kept under its file.</summary>

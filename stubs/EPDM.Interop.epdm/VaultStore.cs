@@ -343,8 +343,8 @@ namespace EPDM.Interop.epdm
             {
                 Directory.CreateDirectory(Path.GetDirectoryName(VersionCopy(file, count + 1)));
                 File.Copy(local, VersionCopy(file, count + 1), true);
-                file.Add(new XElement("version", new XAttribute("no", count + 1), new XAttribute("user", CurrentUser),
-                    new XAttribute("date", DateTime.Now), new XAttribute("comment", comment ?? ""), file.Elements("var").Select(x => new XElement(x))));
+                file.Add(new XElement("version", new XAttribute("no", count + 1), new XAttribute("comment", comment ?? ""),
+                    file.Elements("var").Select(x => new XElement(x))));
                 file.SetAttributeValue("local", count + 1);
             }
             file.SetAttributeValue("lockUser", null);

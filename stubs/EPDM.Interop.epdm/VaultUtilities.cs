@@ -355,13 +355,7 @@ namespace EPDM.Interop.epdm
 
         public void GetAvailableTransitionList(out EdmChangeStateTransitionInfo[] ppoTransitions)
         {
-            ppoTransitions = Files.SelectMany(TransitionsOf).Distinct().Select(t => new EdmChangeStateTransitionInfo
-            {
-                mlTransitionID = (int)t.Attribute("id"),
-                mbsTransitionName = (string)t.Attribute("name"),
-                mlDestStateID = (int)t.Attribute("to"),
-                mbsDestStateName = (string)V.S.Def("state", (int)t.Attribute("to")).Attribute("name"),
-            }).ToArray();
+            ppoTransitions = Files.SelectMany(TransitionsOf).Distinct().Select(t => new EdmChangeStateTransitionInfo { mbsTransitionName = (string)t.Attribute("name") }).ToArray();
         }
 
         public bool CreateTree(string bsStateOrTransitionName)

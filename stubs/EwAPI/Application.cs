@@ -7,6 +7,7 @@ using System.IO.Compression;
 using System.Linq;
 using System.Reflection;
 using EwAPI.State;
+using static EwAPI.Result;
 
 namespace EwAPI
 {
@@ -19,11 +20,8 @@ namespace EwAPI
         private EwApplicationX application;
 
         // Any key is taken; no licence is checked.
-        public EwApplicationX getEwApplication(string key, out EwErrorCode errorCode)
-        {
-            errorCode = EwErrorCode.EW_NO_ERROR;
-            return application ?? (application = new EwApplicationX(store));
-        }
+        public EwApplicationX getEwApplication(string key, out EwErrorCode errorCode) =>
+            Ok(application ?? (application = new EwApplicationX(store)), out errorCode);
     }
 
     public interface EwAddInX
@@ -47,11 +45,7 @@ namespace EwAPI
             this.arguments = arguments;
         }
 
-        public string getArguments(out EwErrorCode errorCode)
-        {
-            errorCode = EwErrorCode.EW_NO_ERROR;
-            return arguments;
-        }
+        public string getArguments(out EwErrorCode errorCode) => Ok(arguments, out errorCode);
     }
 
     public class EwApplicationX
@@ -111,17 +105,9 @@ namespace EwAPI
                 : commands.Remove(name) ? EwErrorCode.EW_NO_ERROR : EwErrorCode.EW_UNKNOWN_COMMAND;
         }
 
-        public EwEnvironmentX getEwEnvironment(out EwErrorCode errorCode)
-        {
-            errorCode = EwErrorCode.EW_NO_ERROR;
-            return new EwEnvironmentX(store);
-        }
+        public EwEnvironmentX getEwEnvironment(out EwErrorCode errorCode) => Ok(new EwEnvironmentX(store), out errorCode);
 
-        public EwApplicationSettingsX getEwApplicationSettings(out EwErrorCode errorCode)
-        {
-            errorCode = EwErrorCode.EW_NO_ERROR;
-            return new EwApplicationSettingsX(store);
-        }
+        public EwApplicationSettingsX getEwApplicationSettings(out EwErrorCode errorCode) => Ok(new EwApplicationSettingsX(store), out errorCode);
 
         public EwProjectX getEwProjectCurrent(out EwErrorCode errorCode)
         {
@@ -201,11 +187,7 @@ namespace EwAPI
             this.store = store;
         }
 
-        public dynamic getValue(EwApplicationSettingsValue value, out EwErrorCode errorCode)
-        {
-            errorCode = EwErrorCode.EW_NO_ERROR;
-            return store.Env().Language;
-        }
+        public dynamic getValue(EwApplicationSettingsValue value, out EwErrorCode errorCode) => Ok(store.Env().Language, out errorCode);
     }
 
     public class EwEnvironmentX
@@ -244,12 +226,6 @@ namespace EwAPI
 
         // The folder that relative 3D part paths of the catalog are resolved against.
         public string getSOLIDWORKSFolderPath() => Path.Combine(store.Dir, store.Env().PartsFolder);
-
-        private static T Ok<T>(T result, out EwErrorCode errorCode)
-        {
-            errorCode = EwErrorCode.EW_NO_ERROR;
-            return result;
-        }
     }
 
     public class EwProjectManagerX
@@ -267,11 +243,8 @@ namespace EwAPI
             return project.Ref.Get(out errorCode) == null ? null : project;
         }
 
-        public dynamic getEwProjectArray(out EwErrorCode errorCode)
-        {
-            errorCode = EwErrorCode.EW_NO_ERROR;
-            return store.ProjectIds().Select(id => (object)new EwProjectX(store, id)).ToArray();
-        }
+        public dynamic getEwProjectArray(out EwErrorCode errorCode) =>
+            Ok(store.ProjectIds().Select(id => (object)new EwProjectX(store, id)).ToArray(), out errorCode);
 
         /// <summary>
         /// Restores the project held in an archive written by exportToPDM as a new project and
@@ -312,11 +285,8 @@ namespace EwAPI
             this.store = store;
         }
 
-        public dynamic getEwLibraryArray(out EwErrorCode errorCode)
-        {
-            errorCode = EwErrorCode.EW_NO_ERROR;
-            return store.Env().Libraries.Select(name => (object)new EwLibraryX(name)).ToArray();
-        }
+        public dynamic getEwLibraryArray(out EwErrorCode errorCode) =>
+            Ok(store.Env().Libraries.Select(name => (object)new EwLibraryX(name)).ToArray(), out errorCode);
     }
 
     public class EwLibraryX
@@ -328,10 +298,6 @@ namespace EwAPI
             this.name = name;
         }
 
-        public string getName(out EwErrorCode errorCode)
-        {
-            errorCode = EwErrorCode.EW_NO_ERROR;
-            return name;
-        }
+        public string getName(out EwErrorCode errorCode) => Ok(name, out errorCode);
     }
 }

@@ -4,6 +4,7 @@ using System;
 using System.Globalization;
 using System.Linq;
 using EwAPI.State;
+using static EwAPI.Result;
 
 namespace EwAPI
 {
@@ -22,11 +23,8 @@ namespace EwAPI
             return part == null ? null : new EwManufacturerPartX(store, part.Id);
         }
 
-        public dynamic getEwManufacturerPartArray(out EwErrorCode errorCode)
-        {
-            errorCode = EwErrorCode.EW_NO_ERROR;
-            return store.Env().Parts.Select(p => (object)new EwManufacturerPartX(store, p.Id)).ToArray();
-        }
+        public dynamic getEwManufacturerPartArray(out EwErrorCode errorCode) =>
+            Ok(store.Env().Parts.Select(p => (object)new EwManufacturerPartX(store, p.Id)).ToArray(), out errorCode);
     }
 
     public class EwCableReferenceManagerX
@@ -44,11 +42,8 @@ namespace EwAPI
             return cable == null ? null : new EwCableReferenceX(store, cable.Id);
         }
 
-        public dynamic getEwCableReferenceArray(out EwErrorCode errorCode)
-        {
-            errorCode = EwErrorCode.EW_NO_ERROR;
-            return store.Env().Cables.Select(c => (object)new EwCableReferenceX(store, c.Id)).ToArray();
-        }
+        public dynamic getEwCableReferenceArray(out EwErrorCode errorCode) =>
+            Ok(store.Env().Cables.Select(c => (object)new EwCableReferenceX(store, c.Id)).ToArray(), out errorCode);
     }
 
     /// <summary>
@@ -199,11 +194,8 @@ namespace EwAPI
             this.store = store;
         }
 
-        public EwClassificationX getEwClassification(EwClassificationType type, out EwErrorCode errorCode)
-        {
-            errorCode = EwErrorCode.EW_NO_ERROR;
-            return new EwClassificationX(store, type);
-        }
+        public EwClassificationX getEwClassification(EwClassificationType type, out EwErrorCode errorCode) =>
+            Ok(new EwClassificationX(store, type), out errorCode);
     }
 
     public class EwClassificationX
@@ -217,11 +209,8 @@ namespace EwAPI
             this.type = type;
         }
 
-        public dynamic getEwClassArray(out EwErrorCode errorCode)
-        {
-            errorCode = EwErrorCode.EW_NO_ERROR;
-            return store.Env().Classes.Where(c => c.Type == type).Select(c => (object)new EwClassX(c)).ToArray();
-        }
+        public dynamic getEwClassArray(out EwErrorCode errorCode) =>
+            Ok(store.Env().Classes.Where(c => c.Type == type).Select(c => (object)new EwClassX(c)).ToArray(), out errorCode);
     }
 
     public interface IEwClassX
@@ -251,11 +240,5 @@ namespace EwAPI
         public int getParentID(out EwErrorCode errorCode) => Ok(data.ParentId, out errorCode);
 
         public string getTranslatedData(int index, string language, out EwErrorCode errorCode) => Ok(data.Get($"tra_{index}_{language}") ?? "", out errorCode);
-
-        private static T Ok<T>(T value, out EwErrorCode errorCode)
-        {
-            errorCode = EwErrorCode.EW_NO_ERROR;
-            return value;
-        }
     }
 }

@@ -10,8 +10,7 @@ namespace EwAPI
         EW_OBJECT_NOT_FOUND = 3,
         EW_INVALID_PARAMETER = 4,
         EW_UNKNOWN_COMMAND = 5,
-        EW_FILE_LOCKED = 6,
-        EW_EXPORT_ERROR = 7
+        EW_FILE_LOCKED = 6
     }
 
     public enum EwFileType

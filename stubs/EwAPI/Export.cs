@@ -7,6 +7,7 @@ using System.IO.Compression;
 using System.Linq;
 using System.Text;
 using EwAPI.State;
+using static EwAPI.Result;
 
 namespace EwAPI
 {
@@ -28,11 +29,7 @@ namespace EwAPI
             return errorCode;
         }
 
-        public bool getExportOnePDFFileByBook(out EwErrorCode errorCode)
-        {
-            errorCode = EwErrorCode.EW_NO_ERROR;
-            return onePdfPerBook;
-        }
+        public bool getExportOnePDFFileByBook(out EwErrorCode errorCode) => Ok(onePdfPerBook, out errorCode);
 
         public void setExportOnePDFFileByBook(bool value)
         {

@@ -3,6 +3,7 @@
 using System.IO;
 using System.Linq;
 using EwAPI.State;
+using static EwAPI.Result;
 
 namespace EwAPI
 {
@@ -110,11 +111,8 @@ namespace EwAPI
             return file.Ref.Get(out errorCode) == null ? null : file;
         }
 
-        public dynamic getEwProjectFileArray(out EwErrorCode errorCode)
-        {
-            errorCode = EwErrorCode.EW_NO_ERROR;
-            return store.Project(projectId)?.Files.Select(f => (object)new EwProjectFileX(store, projectId, f.Id)).ToArray() ?? new object[0];
-        }
+        public dynamic getEwProjectFileArray(out EwErrorCode errorCode) =>
+            Ok(store.Project(projectId)?.Files.Select(f => (object)new EwProjectFileX(store, projectId, f.Id)).ToArray() ?? new object[0], out errorCode);
     }
 
     public interface IEwProjectFileX
@@ -207,11 +205,8 @@ namespace EwAPI
             return location;
         }
 
-        public dynamic getEwProjectLocationArray(out EwErrorCode errorCode)
-        {
-            errorCode = EwErrorCode.EW_NO_ERROR;
-            return store.Project(projectId)?.Locations.Select(l => (object)new EwProjectLocationX(store, projectId, l.Id)).ToArray() ?? new object[0];
-        }
+        public dynamic getEwProjectLocationArray(out EwErrorCode errorCode) =>
+            Ok(store.Project(projectId)?.Locations.Select(l => (object)new EwProjectLocationX(store, projectId, l.Id)).ToArray() ?? new object[0], out errorCode);
     }
 
     public class EwProjectLocationX
@@ -249,11 +244,8 @@ namespace EwAPI
             this.projectId = projectId;
         }
 
-        public dynamic getEwProjectBookArray(out EwErrorCode errorCode)
-        {
-            errorCode = EwErrorCode.EW_NO_ERROR;
-            return store.Project(projectId)?.Books.Select(b => (object)new EwProjectBookX(store, projectId, b.Id)).ToArray() ?? new object[0];
-        }
+        public dynamic getEwProjectBookArray(out EwErrorCode errorCode) =>
+            Ok(store.Project(projectId)?.Books.Select(b => (object)new EwProjectBookX(store, projectId, b.Id)).ToArray() ?? new object[0], out errorCode);
     }
 
     public class EwProjectBookX
@@ -287,11 +279,8 @@ namespace EwAPI
             this.projectId = projectId;
         }
 
-        public dynamic getEwProjectManufacturerPartArray(out EwErrorCode errorCode)
-        {
-            errorCode = EwErrorCode.EW_NO_ERROR;
-            return store.Project(projectId)?.Parts.Select(p => (object)new EwProjectManufacturerPartX(store, projectId, p.Id)).ToArray() ?? new object[0];
-        }
+        public dynamic getEwProjectManufacturerPartArray(out EwErrorCode errorCode) =>
+            Ok(store.Project(projectId)?.Parts.Select(p => (object)new EwProjectManufacturerPartX(store, projectId, p.Id)).ToArray() ?? new object[0], out errorCode);
     }
 
     public class EwProjectManufacturerPartX
@@ -346,11 +335,8 @@ namespace EwAPI
             this.projectId = projectId;
         }
 
-        public dynamic getEwProjectCableArray(out EwErrorCode errorCode)
-        {
-            errorCode = EwErrorCode.EW_NO_ERROR;
-            return store.Project(projectId)?.Cables.Select(c => (object)new ewProjectCableX(store, projectId, c.Id)).ToArray() ?? new object[0];
-        }
+        public dynamic getEwProjectCableArray(out EwErrorCode errorCode) =>
+            Ok(store.Project(projectId)?.Cables.Select(c => (object)new ewProjectCableX(store, projectId, c.Id)).ToArray() ?? new object[0], out errorCode);
     }
 
     public class ewProjectCableX

@@ -28,43 +28,35 @@ namespace EwAPI
             this.inEnv = inEnv;
         }
 
-        internal T Get(out EwErrorCode errorCode)
+        internal T Get(out EwErrorCode errorCode) => Find(out _, out _, out errorCode);
+
+        // The record with its project (or, for environment records, the environment) as loaded.
+        private T Find(out ProjectData project, out EnvData env, out EwErrorCode errorCode)
         {
-            var project = inProject != null ? Store.Project(ProjectId) : null;
-            var list = inProject != null ? (project == null ? null : inProject(project)) : inEnv(Store.Env());
-            var item = list?.Find(i => i.Id == Id);
+            project = inProject != null ? Store.Project(ProjectId) : null;
+            env = inProject == null ? Store.Env() : null;
+            var item = (project != null ? inProject(project) : env != null ? inEnv(env) : null)?.Find(i => i.Id == Id);
             errorCode = item == null ? EwErrorCode.EW_OBJECT_NOT_FOUND : EwErrorCode.EW_NO_ERROR;
             return item;
         }
 
         internal EwErrorCode Edit(Action<T> change)
         {
-            if (inProject != null)
+            var item = Find(out var project, out var env, out var errorCode);
+            if (item != null)
             {
-                var project = Store.Project(ProjectId);
-                var item = project == null ? null : inProject(project).Find(i => i.Id == Id);
-                if (item == null)
-                {
-                    return EwErrorCode.EW_OBJECT_NOT_FOUND;
-                }
-
                 change(item);
-                Store.Save(project);
-            }
-            else
-            {
-                var env = Store.Env();
-                var item = inEnv(env).Find(i => i.Id == Id);
-                if (item == null)
+                if (project != null)
                 {
-                    return EwErrorCode.EW_OBJECT_NOT_FOUND;
+                    Store.Save(project);
                 }
-
-                change(item);
-                Store.Save(env);
+                else
+                {
+                    Store.Save(env);
+                }
             }
 
-            return EwErrorCode.EW_NO_ERROR;
+            return errorCode;
         }
 
         internal object Field(string name, out EwErrorCode errorCode) => Get(out errorCode)?.Field(name);
@@ -73,21 +65,14 @@ namespace EwAPI
 
         internal EwErrorCode Set(string name, object value) => Edit(i => i.Set(name, value));
 
-        internal string Translated(int index, string language, out EwErrorCode errorCode)
-        {
-            var item = Get(out errorCode);
-            if (index < 0)
-            {
-                errorCode = EwErrorCode.EW_INVALID_PARAMETER;
-            }
-
-            return index < 0 ? null : item?.Get($"tra_{index}_{language}") ?? "";
-        }
+        internal string Translated(int index, string language, out EwErrorCode errorCode) => Indexed(index, $"tra_{index}_{language}", out errorCode);
 
         internal EwErrorCode SetTranslated(int index, string language, string value) =>
             index < 0 ? EwErrorCode.EW_INVALID_PARAMETER : Set($"tra_{index}_{language}", value);
 
-        internal string User(int index, out EwErrorCode errorCode)
+        internal string User(int index, out EwErrorCode errorCode) => Indexed(index, $"usr_{index}", out errorCode);
+
+        private string Indexed(int index, string name, out EwErrorCode errorCode)
         {
             var item = Get(out errorCode);
             if (index < 0)
@@ -95,11 +80,21 @@ namespace EwAPI
                 errorCode = EwErrorCode.EW_INVALID_PARAMETER;
             }
 
-            return index < 0 ? null : item?.Get($"usr_{index}") ?? "";
+            return index < 0 ? null : item?.Get(name) ?? "";
         }
 
         internal EwErrorCode SetUser(int index, string value) => index < 0 ? EwErrorCode.EW_INVALID_PARAMETER : Set($"usr_{index}", value);
 
         internal string FullPath(string path) => string.IsNullOrEmpty(path) ? "" : Path.Combine(Store.ProjectDir(ProjectId), path);
+    }
+
+    internal static class Result
+    {
+        // What a call that cannot fail hands back: its result, and EW_NO_ERROR.
+        internal static T Ok<T>(T result, out EwErrorCode errorCode)
+        {
+            errorCode = EwErrorCode.EW_NO_ERROR;
+            return result;
+        }
     }
 }

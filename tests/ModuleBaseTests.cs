@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using SW.Common;
 using SW.Common.Attributes;
 using SW.Common.Exceptions;
 using SW.Common.ModuleBase;
@@ -42,6 +43,12 @@ public class ModuleBaseTests
 
         [Step("Third", false)]
         public void Third() => Done.Add("Third");
+
+        protected override void ShowInfo(string message) { }
+        protected override void ShowWarn(string message) { }
+        protected override void ShowError(string message) { }
+        protected override bool AskUser(string message) => true;
+        protected override UserChoice AskUserYesNoCancel(string message) => UserChoice.Yes;
     }
 
     [Fact]

@@ -20,7 +20,7 @@ namespace SW.Common.Configs
     /// </summary>
     internal class VaultConfigProvider : IConfigProvider
     {
-        internal const string DictionaryName = "SWPDMConfiguration";
+        private const string DictionaryName = "SWPDMConfiguration";
 
         private readonly IEpdmConnectionManager _connection;
 

@@ -1,28 +1,17 @@
-using System;
-
 namespace epdmconnector
 {
-    public partial class EdaPurchasedPartModel
+    /// <summary>
+    /// Library parts (SweManufacturerPart, SweCableReference) give the field access.
+    /// </summary>
+    public abstract partial class EdaPurchasedPartModel
     {
-        /// <summary>
-        /// Library parts override the field access; the base part has no library fields.
-        /// </summary>
-        public virtual object GetFieldValue(string field)
-        {
-            throw new NotSupportedException("Field evaluation is not supported by this part model: " + field);
-        }
+        public abstract object GetFieldValue(string field);
 
-        public virtual void SetFieldValue(string field, object value)
-        {
-            throw new NotSupportedException("Field update is not supported by this part model: " + field);
-        }
+        public abstract void SetFieldValue(string field, object value);
 
         /// <summary>
-        /// Commits the changes made through SetFieldValue; the base part holds none.
+        /// Commits the changes made through SetFieldValue.
         /// </summary>
-        public virtual void DoUpdate()
-        {
-            logger.Debug($"DoUpdate: nothing to commit for {PartId}");
-        }
+        public abstract void DoUpdate();
     }
 }

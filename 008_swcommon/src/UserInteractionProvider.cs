@@ -79,7 +79,7 @@ namespace SW.Common
             if (InteractiveMode)
             {
                 ShowDialog("Error", message, SystemIcons.Error, null, ("OK", DialogResult.OK, null),
-                    (logFile == null ? null : "Open log", DialogResult.None, () => Process.Start(logFile)), BringToFrontButton());
+                    ("Open log", DialogResult.None, () => Process.Start(logFile)), BringToFrontButton());
             }
         }
 

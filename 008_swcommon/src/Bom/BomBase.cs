@@ -40,12 +40,7 @@ namespace SW.Common.Bom
         public BomBase ToQuantityBom()
         {
             var result = new BomBase(Config);
-            foreach (var group in Lines.GroupBy(l => l.FileRefID))
-            {
-                var line = (BomLine)group.First().Copy();
-                line.Quantity = group.Sum(l => l.Quantity);
-                result.AddBomLine(line);
-            }
+            result.References.AddRange(SummedById());
             return result;
         }
     }

@@ -11,8 +11,8 @@ namespace SW.Common.FileReferences
         /// </summary>
         public FileReferenceDiffList(FileReferenceList original, FileReferenceList modified)
         {
-            var originals = Summed(original);
-            var modifieds = Summed(modified);
+            var originals = SummedById(original);
+            var modifieds = SummedById(modified);
             foreach (var id in originals.Keys.Union(modifieds.Keys, StringComparer.OrdinalIgnoreCase))
             {
                 originals.TryGetValue(id, out var o);
@@ -25,20 +25,9 @@ namespace SW.Common.FileReferences
 
         public bool Changed => DiffList.Any(d => d.Changed);
 
-        private static Dictionary<string, FileReference> Summed(FileReferenceList list)
+        private static Dictionary<string, FileReference> SummedById(FileReferenceList list)
         {
-            var result = new Dictionary<string, FileReference>(StringComparer.OrdinalIgnoreCase);
-            foreach (var group in (list?.References ?? new List<FileReference>()).GroupBy(r => r.FileRefID ?? "", StringComparer.OrdinalIgnoreCase))
-            {
-                var reference = group.First();
-                if (group.Count() > 1)
-                {
-                    reference = reference.Copy();
-                    reference.Quantity = group.Sum(r => r.Quantity);
-                }
-                result[group.Key] = reference;
-            }
-            return result;
+            return (list?.SummedById() ?? Enumerable.Empty<FileReference>()).ToDictionary(r => r.FileRefID ?? "", StringComparer.OrdinalIgnoreCase);
         }
     }
 }

@@ -17,7 +17,7 @@ namespace SW.Common.FileReferences
             return new FileReference();
         }
 
-        public virtual void AddReference(FileReference reference)
+        public void AddReference(FileReference reference)
         {
             References.Add(reference);
         }
@@ -32,7 +32,7 @@ namespace SW.Common.FileReferences
         /// </summary>
         public void MergeWith(FileReferenceList other)
         {
-            foreach (var reference in other.References.ToList())
+            foreach (var reference in other.References)
             {
                 if (FindReference(reference.FileRefID) == null)
                 {
@@ -46,9 +46,26 @@ namespace SW.Common.FileReferences
             other.References.ForEach(AddReference);
         }
 
-        public virtual void Clear()
+        public void Clear()
         {
             References.Clear();
+        }
+
+        /// <summary>
+        /// One reference per id (ignoring case) with the quantities of all references of that id; a summed one is a copy.
+        /// </summary>
+        internal IEnumerable<FileReference> SummedById()
+        {
+            foreach (var group in References.GroupBy(r => r.FileRefID ?? "", StringComparer.OrdinalIgnoreCase))
+            {
+                var reference = group.First();
+                if (group.Count() > 1)
+                {
+                    reference = reference.Copy();
+                    reference.Quantity = group.Sum(r => r.Quantity);
+                }
+                yield return reference;
+            }
         }
 
         public string GetReferencesInfoString()

@@ -28,10 +28,7 @@ namespace SW.Common.Helpers
 
         public void CreateEmpty()
         {
-            if (FileInfo.Exists)
-            {
-                MakeFileWriteEnabled(FileInfo.FullName);
-            }
+            MakeFileWriteEnabled(FileInfo.FullName);
             FileInfo.Create().Dispose();
             FileInfo.Refresh();
         }

@@ -76,10 +76,6 @@ namespace SW.Common.Logger
                 {
                     Interlocked.Increment(ref _errorsCount);
                 }
-                if (((int)LogLevel & (int)level) == 0)
-                {
-                    return;
-                }
                 lock (FileLock)
                 {
                     Directory.CreateDirectory(Path.GetDirectoryName(LogFile));

@@ -56,29 +56,14 @@ namespace SW.Common.ModuleBase
             }
         }
 
-        protected virtual void ShowInfo(string message)
-        {
-            userInteractionProvider.ShowInfo(message);
-        }
+        protected abstract void ShowInfo(string message);
 
-        protected virtual void ShowWarn(string message)
-        {
-            userInteractionProvider.ShowWarn(message);
-        }
+        protected abstract void ShowWarn(string message);
 
-        protected virtual void ShowError(string message)
-        {
-            userInteractionProvider.ShowError(message, Logger.FileName);
-        }
+        protected abstract void ShowError(string message);
 
-        protected virtual bool AskUser(string message)
-        {
-            return userInteractionProvider.AskUserYesNo(message);
-        }
+        protected abstract bool AskUser(string message);
 
-        protected virtual UserChoice AskUserYesNoCancel(string message)
-        {
-            return userInteractionProvider.AskUserYesNoCancel(message);
-        }
+        protected abstract UserChoice AskUserYesNoCancel(string message);
     }
 }

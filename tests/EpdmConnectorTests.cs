@@ -114,7 +114,7 @@ namespace SW.Tests
             var folderId = CheckIn(epdm).RootFolder.FolderId;
             var design = new SweDesignModel(-1, SWPDMConfigManager.SweConfig(), null);
 
-            epdm.Answer = UserChoice.No;
+            epdm.Answer = UserChoice.Cancel;
             Assert.Throws<UserAbortedException>(() => Restore(epdm, design));
             Assert.Equal(1, design.Exists("Sample project"));
 
@@ -124,7 +124,7 @@ namespace SW.Tests
             Assert.Equal(design.ProjectId, design.Exists("Sample project"));
             Assert.Equal(folderId, project.RootFolder.FolderId);
 
-            epdm.Answer = UserChoice.Cancel;
+            epdm.Answer = UserChoice.No;
             var replaced = design.ProjectId;
             Restore(epdm, design);
             Assert.NotEqual(replaced, design.ProjectId);

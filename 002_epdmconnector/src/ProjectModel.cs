@@ -489,14 +489,14 @@ namespace epdmconnector
 
                 switch (ans)
                 {
-                    // No keeps the existing project and aborts; Cancel loads as a new design
-                    // without removing; Yes removes the old one first.
-                    case UserChoice.No:
+                    // Cancel keeps the existing project and aborts; No ("New") loads as a new design
+                    // without removing; Yes ("Delete") removes the old one first.
+                    case UserChoice.Cancel:
                         {
                             _logger.Debug($"RestoreDesignFromArchive: User decided to keep project untouched in SWE.");
                             throw new UserAbortedException();
                         }
-                    case UserChoice.Cancel:
+                    case UserChoice.No:
                         {
                             isLoadArchive = false;
                             break;

@@ -14,17 +14,18 @@ namespace GetVersion
     /// Replaces the project open in SWE by a version of its archive in the vault: the newest with
     /// "latest", otherwise the one the user picks. The version taken is recorded in the metadata.
     /// </summary>
-    public class GetVersionModule : SWPDMModule
+    public class GetVersionModule : ProjectModule
     {
-        private SweDesignModel design;
-
-        private ProjectModel projectModel;
-
-        private bool latest;
-
         private IEdmFile5 containerFile;
 
         private int version;
+
+        private bool Latest => Arguments.HasWord("latest");
+
+        /// <summary>
+        /// The project counts as in the vault when its archive has a vault file.
+        /// </summary>
+        protected override bool IsInVault => projectModel.ProjectContainerModel?.EdmFile != null;
 
         public override string LoggerComponent => "GetVersion";
 
@@ -47,34 +48,11 @@ namespace GetVersion
             base.Run(args);
         }
 
-        [Step("ConnectingVault", true)]
-        public void ConnectingVault()
-        {
-            latest = Arguments.HasWord("latest");
-            ConnectToVault("");
-            design = new SweDesignModel(0, SweConfiguration, null);
-            projectModel = new ProjectModel(epdm, design);
-            CheckForDuplicatedProject(projectModel);
-            projectModel.LinkEdaRootFolder(design.EpdmFileId);
-        }
-
         [Step("ReadingDesignInformation", true)]
-        public void ReadingDesignInformation()
+        public override void ReadingDesignInformation()
         {
             // Only the archive is linked: the project's other files are read after the restore.
             projectModel.LinkProjectDesignModel(design.Tewzip);
-        }
-
-        [Step("CheckLinkWithSWPDM", true)]
-        public void CheckLinkWithSWPDM()
-        {
-            projectModel.LinkWithPlm();
-            containerFile = projectModel.ProjectContainerModel?.EdmFile;
-            if (containerFile == null)
-            {
-                ShowWarn(ResourceHelper.GetResourceString("ProjectNotInVault"));
-                throw new UserAbortedException();
-            }
         }
 
         [Step("CheckingOpenedDrawings", true)]
@@ -90,8 +68,9 @@ namespace GetVersion
         [Step("SelectingVersion", true)]
         public void SelectingVersion()
         {
+            containerFile = projectModel.ProjectContainerModel.EdmFile;
             List<IEdmVersion8> versions = epdm.GetFileVersions(containerFile).OrderByDescending(v => v.VersionNo).ToList();
-            int choice = latest ? 0 : userInteractionProvider.ChooseFromList(ResourceHelper.GetResourceString("SelectProjectVersion"), versions.Select(v => $"{v.VersionNo}  {v.Comment}").ToList());
+            int choice = Latest ? 0 : userInteractionProvider.ChooseFromList(ResourceHelper.GetResourceString("SelectProjectVersion"), versions.Select(v => $"{v.VersionNo}  {v.Comment}").ToList());
             if (choice < 0)
             {
                 throw new UserAbortedException();
@@ -111,7 +90,7 @@ namespace GetVersion
         public void RestoringDesignFromArchive()
         {
             // "latest" replaces the project without asking.
-            projectModel.RestoreDesignFromArchive(design, projectModel.ProjectContainerModel.LocalPath, !latest);
+            projectModel.RestoreDesignFromArchive(design, projectModel.ProjectContainerModel.LocalPath, !Latest);
         }
 
         [Step("UpdatingMetadata", true)]
@@ -123,11 +102,6 @@ namespace GetVersion
             projectModel.ProjectContainerModel.SetFakeFileVersion(version);
             projectModel.LinkWithPlm();
             projectModel.SaveProjectMetadata();
-        }
-
-        [Step("Done", true)]
-        public void Done()
-        {
         }
     }
 }

@@ -10,7 +10,7 @@ namespace epdmconnector.ModulesCommon
     /// </summary>
     public abstract class ProjectModule : SWPDMModule
     {
-        private SweDesignModel design;
+        protected SweDesignModel design;
 
         protected ProjectModel projectModel;
 
@@ -30,7 +30,7 @@ namespace epdmconnector.ModulesCommon
         }
 
         [Step("ReadingDesignInformation", true)]
-        public void ReadingDesignInformation()
+        public virtual void ReadingDesignInformation()
         {
             design.ToProjectModel(projectModel);
         }

@@ -1,5 +1,7 @@
 // Stand-in for SWE's API (EwAPI): a project and what it holds (files, books, locations, parts,
 // components, cables, harnesses), read from and written to projects/<id>/project.xml.
+using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using EwAPI.State;
@@ -13,7 +15,7 @@ namespace EwAPI
 
         internal EwProjectX(Store store, int id)
         {
-            Ref = new Ref<ProjectData>(store, id, id, p => new System.Collections.Generic.List<ProjectData> { p });
+            Ref = new Ref<ProjectData>(store, id, id, p => new List<ProjectData> { p });
         }
 
         private Store Store => Ref.Store;
@@ -94,15 +96,29 @@ namespace EwAPI
         private T Found<T>(T result, out EwErrorCode errorCode) => Ref.Get(out errorCode) == null ? default(T) : result;
     }
 
-    public class EwProjectFileManagerX
+    /// <summary>
+    /// The stand-in's own base of the project's managers: the project they read.
+    /// </summary>
+    public abstract class ProjectItemManager
     {
-        private readonly Store store;
-        private readonly int projectId;
+        internal readonly Store store;
+        internal readonly int projectId;
 
-        internal EwProjectFileManagerX(Store store, int projectId)
+        internal ProjectItemManager(Store store, int projectId)
         {
             this.store = store;
             this.projectId = projectId;
+        }
+
+        // Every record of one kind in the project, wrapped; none when the project is gone.
+        internal dynamic All<T>(Func<ProjectData, List<T>> kind, Func<int, object> wrap, out EwErrorCode errorCode) where T : Item =>
+            Ok(store.Project(projectId) is ProjectData project ? kind(project).Select(x => wrap(x.Id)).ToArray() : new object[0], out errorCode);
+    }
+
+    public class EwProjectFileManagerX : ProjectItemManager
+    {
+        internal EwProjectFileManagerX(Store store, int projectId) : base(store, projectId)
+        {
         }
 
         public EwProjectFileX findEwProjectFileByID(int id, out EwErrorCode errorCode)
@@ -112,7 +128,7 @@ namespace EwAPI
         }
 
         public dynamic getEwProjectFileArray(out EwErrorCode errorCode) =>
-            Ok(store.Project(projectId)?.Files.Select(f => (object)new EwProjectFileX(store, projectId, f.Id)).ToArray() ?? new object[0], out errorCode);
+            All(p => p.Files, id => new EwProjectFileX(store, projectId, id), out errorCode);
     }
 
     public interface IEwProjectFileX
@@ -181,15 +197,10 @@ namespace EwAPI
         }
     }
 
-    public class EwProjectLocationManagerX
+    public class EwProjectLocationManagerX : ProjectItemManager
     {
-        private readonly Store store;
-        private readonly int projectId;
-
-        internal EwProjectLocationManagerX(Store store, int projectId)
+        internal EwProjectLocationManagerX(Store store, int projectId) : base(store, projectId)
         {
-            this.store = store;
-            this.projectId = projectId;
         }
 
         internal static EwProjectLocationX Find(Store store, int projectId, int id)
@@ -206,7 +217,7 @@ namespace EwAPI
         }
 
         public dynamic getEwProjectLocationArray(out EwErrorCode errorCode) =>
-            Ok(store.Project(projectId)?.Locations.Select(l => (object)new EwProjectLocationX(store, projectId, l.Id)).ToArray() ?? new object[0], out errorCode);
+            All(p => p.Locations, id => new EwProjectLocationX(store, projectId, id), out errorCode);
     }
 
     public class EwProjectLocationX
@@ -233,19 +244,14 @@ namespace EwAPI
         public string getAssociated3dAssemblyFile(out EwErrorCode errorCode) => Ref.FullPath(Ref.Get(out errorCode)?.Assembly3D);
     }
 
-    public class EwProjectBookManagerX
+    public class EwProjectBookManagerX : ProjectItemManager
     {
-        private readonly Store store;
-        private readonly int projectId;
-
-        internal EwProjectBookManagerX(Store store, int projectId)
+        internal EwProjectBookManagerX(Store store, int projectId) : base(store, projectId)
         {
-            this.store = store;
-            this.projectId = projectId;
         }
 
         public dynamic getEwProjectBookArray(out EwErrorCode errorCode) =>
-            Ok(store.Project(projectId)?.Books.Select(b => (object)new EwProjectBookX(store, projectId, b.Id)).ToArray() ?? new object[0], out errorCode);
+            All(p => p.Books, id => new EwProjectBookX(store, projectId, id), out errorCode);
     }
 
     public class EwProjectBookX
@@ -268,19 +274,14 @@ namespace EwAPI
         public dynamic getProperty(string name, out EwErrorCode errorCode) => Ref.Field(name, out errorCode);
     }
 
-    public class EwProjectManufacturerPartManagerX
+    public class EwProjectManufacturerPartManagerX : ProjectItemManager
     {
-        private readonly Store store;
-        private readonly int projectId;
-
-        internal EwProjectManufacturerPartManagerX(Store store, int projectId)
+        internal EwProjectManufacturerPartManagerX(Store store, int projectId) : base(store, projectId)
         {
-            this.store = store;
-            this.projectId = projectId;
         }
 
         public dynamic getEwProjectManufacturerPartArray(out EwErrorCode errorCode) =>
-            Ok(store.Project(projectId)?.Parts.Select(p => (object)new EwProjectManufacturerPartX(store, projectId, p.Id)).ToArray() ?? new object[0], out errorCode);
+            All(p => p.Parts, id => new EwProjectManufacturerPartX(store, projectId, id), out errorCode);
     }
 
     public class EwProjectManufacturerPartX
@@ -324,19 +325,14 @@ namespace EwAPI
         public dynamic getProperty(string name, out EwErrorCode errorCode) => Ref.Field(name, out errorCode);
     }
 
-    public class EwProjectCableManagerX
+    public class EwProjectCableManagerX : ProjectItemManager
     {
-        private readonly Store store;
-        private readonly int projectId;
-
-        internal EwProjectCableManagerX(Store store, int projectId)
+        internal EwProjectCableManagerX(Store store, int projectId) : base(store, projectId)
         {
-            this.store = store;
-            this.projectId = projectId;
         }
 
         public dynamic getEwProjectCableArray(out EwErrorCode errorCode) =>
-            Ok(store.Project(projectId)?.Cables.Select(c => (object)new ewProjectCableX(store, projectId, c.Id)).ToArray() ?? new object[0], out errorCode);
+            All(p => p.Cables, id => new ewProjectCableX(store, projectId, id), out errorCode);
     }
 
     public class ewProjectCableX
@@ -357,15 +353,10 @@ namespace EwAPI
         public string getTag(out EwErrorCode errorCode) => Ref.Get(out errorCode)?.Tag;
     }
 
-    public class EwProjectHarnessManagerX
+    public class EwProjectHarnessManagerX : ProjectItemManager
     {
-        private readonly Store store;
-        private readonly int projectId;
-
-        internal EwProjectHarnessManagerX(Store store, int projectId)
+        internal EwProjectHarnessManagerX(Store store, int projectId) : base(store, projectId)
         {
-            this.store = store;
-            this.projectId = projectId;
         }
 
         public EwProjectHarnessX findEwProjectHarnessByID(int id, out EwErrorCode errorCode)

@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using epdmconnector;
+using EPDM.Interop.epdm;
 using SW.Common;
 using SW.Common.Configs;
 using SW.Common.Exceptions;
@@ -12,10 +13,11 @@ namespace SW.Tests
 {
     public class EpdmConnectorTests : StandInTest
     {
-        /// <summary>Answers the overwrite question of a restore as the test says.</summary>
+        /// <summary>Answers the overwrite question of a restore as the test says; can see files without a parent folder.</summary>
         private class Connection : EpdmConnectionManager
         {
             public UserChoice Answer = UserChoice.Yes;
+            public bool NoParentFolders;
 
             public Connection() : base("Demo", 0, new UserInteractionProvider(false))
             {
@@ -23,6 +25,8 @@ namespace SW.Tests
             }
 
             public override UserChoice YesNoCancelMsgBox(string message, string yesBtnText = null, string noBtnText = null, string cancelBtnText = null) => Answer;
+
+            public override IEdmFolder5 GetFirstFolder(IEdmFile5 edmFile) => NoParentFolders ? null : base.GetFirstFolder(edmFile);
         }
 
         /// <summary>The save job's calls, without prompts; with a library the BOM lines are linked to its parts.</summary>
@@ -129,6 +133,82 @@ namespace SW.Tests
             Restore(epdm, design);
             Assert.NotEqual(replaced, design.ProjectId);
             Assert.Equal(replaced, design.Exists("Sample project"));
+        }
+
+        [Fact]
+        public void MovedFileIsFoundInItsNewFolder()
+        {
+            var epdm = new Connection();
+            var drawing = CheckIn(epdm).FileModels.OfType<FileModel>().First(f => f.EdaFile is DrawingModel);
+            var library = epdm.GetFolderFromPath("Library");
+            drawing.Move(library.ID);
+            Assert.Equal(Path.Combine(library.LocalPath, drawing.FileName), drawing.LocalPath);
+        }
+
+        [Fact]
+        public void FileWithoutParentFolderIsNotFoundWhenDeletedFilesAreChecked()
+        {
+            var epdm = new Connection();
+            var id = CheckIn(epdm).ProjectContainerModel.FileId;
+            epdm.Config.EnsureFileIsNotDeleted = true;
+            epdm.NoParentFolders = true;
+            Assert.Null(epdm.GetObject(EdmObjectType.EdmObject_File, id));
+        }
+
+        [Fact]
+        public void ConnectingWithNoVaultNameTakesTheOnlyVault()
+        {
+            var epdm = new EpdmConnectionManager();
+            epdm.Connect();
+            Assert.Equal(Path.Combine(Dir, "vaults", "Demo"), epdm.RootFolderPath);
+        }
+
+        [Fact]
+        public void YesToAConflictOfABatchAddOverwritesTheFile()
+        {
+            var epdm = new Connection();
+            epdm.Connect();
+            var items = new[] { new EdmCmdData { mlLongData1 = 1, mbsStrData2 = "Sample project.pdf" } };
+            new EpdmConnectionManager.CallbackBatchAdd(epdm, true).Resolve(0, ref items);
+            Assert.Equal((int)EdmAddCmdResFlags.EdmAddCmdRes_Overwrite, items[0].mlLongData2);
+        }
+
+        [Fact]
+        public void ProjectFromTemplateKeepsANameWithSpaces()
+        {
+            new Connection();
+            var proxy = new SweApplicationProxy(SWPDMConfigManager.SweConfig());
+            var design = new SweDesignModel(proxy.CreateProjectFromTemplate("New machine"), SWPDMConfigManager.SweConfig(), proxy);
+            Assert.Equal("New machine", design.GetFieldValue("Name"));
+            Assert.Equal(new[] { "en" }, design.GetProjectLanguages());
+        }
+
+        [Fact]
+        public void LocationFindsItsAssemblyAfterItsPointerWasReset()
+        {
+            new Connection();
+            var location = new SweDesignModel(0, SWPDMConfigManager.SweConfig(), null).Locations.Single(l => l.TagPath == "L1");
+            location.ResetSweFileComPointer();
+            Assert.Equal("L1 cabinet.ewl", Path.GetFileName(location.Get3DAssemblyPath()));
+        }
+
+        [Fact]
+        public void LibraryWithoutProxyNamesAClassWithItsParents()
+        {
+            new Connection();
+            Assert.Equal("Electrical\\Relays", new SweLibraryModel(SWPDMConfigManager.SweConfig(), null).PartClassName(SweLibraryType.Part, 110, ""));
+        }
+
+        [Fact]
+        public void CatalogIsOpenedAgainAfterAFailedOpen()
+        {
+            new Connection();
+            var library = new SweLibraryModel(SWPDMConfigManager.SweConfig(), null);
+            string catalog = Directory.CreateDirectory(Path.Combine(Dir, "swe", "tew_catalog.db")).FullName; // a folder in the database's place
+            Assert.Throws<ConfigException>(() => library.SearchManufacturerParts("1=1"));
+
+            Directory.Delete(catalog);
+            Assert.NotEmpty(library.SearchManufacturerParts("1=1"));
         }
 
         /// <summary>The open job's calls up to the restore of the checked-in archive.</summary>

@@ -187,7 +187,7 @@ namespace epdmconnector
                     SearchedInPlm = true;
                     if (EdmFile == null)
                     {
-                        logger.WarnFormat("EPDM: File not found by ID: {0}, setting ID to 0", file_id);
+                        logger.WarnFormat("EPDM: File not found by ID: {0}, setting ID to 0", WasUnlinked);
                     }
                     else
                     {
@@ -303,11 +303,13 @@ namespace epdmconnector
         }
 
         /// <summary>
-        /// Throws if the file is not linked, because ParentFolderId requires a link.
+        /// Throws if the file is not linked, because ParentFolderId requires a link. The cached
+        /// local path is dropped, so later calls resolve the new folder.
         /// </summary>
         public void Move(int newFolderId)
         {   
             ((IEdmFile6)_edmFile).Move( (this.Connection as epdmconnector.EpdmConnectionManager)?.Hwnd ?? 0, this.ParentFolderId, newFolderId, 0);
+            ResetLocalPath();
         }
 
         public void CheckOut()

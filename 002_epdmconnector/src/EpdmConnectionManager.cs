@@ -154,14 +154,17 @@ namespace epdmconnector
                     if (type == EdmObjectType.EdmObject_File)
                     {
                         _logger.Debug("EPDM-56: ensure file is not deleted");
-                        // IsObjectDeleted is true for a null result, so the file and
-                        // fileWithDeletedID can be null from here on. GetFirstFolder can also
-                        // return null, and firstFolder.ID would then throw.
+                        // A null result, or a file with no parent folder, leaves no path to
+                        // look up again, so nothing is found.
                         if (IsObjectDeleted(res))
                         {
-                            _logger.Warn($"File with ID {res.ID} has been deleted from the vault");
+                            _logger.Warn($"File with ID {objectId} has been deleted from the vault");
                             var fileWithDeletedID = res as IEdmFile5;
                             var firstFolder = GetFirstFolder(fileWithDeletedID);
+                            if (firstFolder == null)
+                            {
+                                return null;
+                            }
                             var getLocalPath = fileWithDeletedID.GetLocalPath(firstFolder.ID);
                             //Let's check if EPDM assigned a file with this path a new ID
                             var newIDfile = GetFileFromPath(getLocalPath);
@@ -184,6 +187,10 @@ namespace epdmconnector
                         if (IsObjectDeleted(res))
                         {
                             var fileWithDeletedID = res as IEdmFolder5;
+                            if (fileWithDeletedID == null)
+                            {
+                                return null;
+                            }
                             var getLocalPath = fileWithDeletedID.LocalPath;
                             //Let's check if EPDM assigned a file with this path a new ID
                             var newIDfolder = GetFolderFromPath(getLocalPath);
@@ -498,7 +505,7 @@ namespace epdmconnector
             // list of registered vaults. In interactive mode this may prompt the user.
             if (String.IsNullOrEmpty(_vaultName))
             {
-                _vaultName = UserConfigManager.GetVault(UserInteractionProvider.InteractiveMode, GetVaultsList());
+                _vaultName = UserConfigManager.GetVault(Interactive, GetVaultsList());
             }
             if (String.IsNullOrEmpty(_vaultName))
             {
@@ -1687,26 +1694,31 @@ namespace epdmconnector
 
             Dictionary<string, object> res = new Dictionary<string, object>();
 
-            foreach (var v2 in names)
+            try
             {
-                _logger.Debug($"{nameof(ReadVariables)}: {file.ID}; reading {v2}");
-                object vResult = null;
-                if (oEnumVar == null)
+                foreach (var v2 in names)
                 {
-                    oLocalVar?.GetVar(v2, "", out vResult);
-                }
-                else
-                {
-                    oEnumVar.GetVarFromDb(v2, "", out vResult);
-                }
-                _logger.Debug($"{nameof(ReadVariables)}: {file.ID}: {v2} = '{vResult}'");
+                    _logger.Debug($"{nameof(ReadVariables)}: {file.ID}; reading {v2}");
+                    object vResult = null;
+                    if (oEnumVar == null)
+                    {
+                        oLocalVar?.GetVar(v2, "", out vResult);
+                    }
+                    else
+                    {
+                        oEnumVar.GetVarFromDb(v2, "", out vResult);
+                    }
+                    _logger.Debug($"{nameof(ReadVariables)}: {file.ID}: {v2} = '{vResult}'");
 
-                res[v2] = vResult;
+                    res[v2] = vResult;
+                }
             }
-
-            if (oEnumVar != null)
+            finally
             {
-                oEnumVar.CloseFile(false);
+                if (oEnumVar != null)
+                {
+                    oEnumVar.CloseFile(false);
+                }
             }
 
             _logger.Debug($"{nameof(ReadVariables)}: {file.ID} done");
@@ -1954,6 +1966,8 @@ namespace epdmconnector
             int maxSearchId = 1;
             foreach (BaseFileModel fileModel in fileModelsToSearch)
             {
+                // A model that is not queued now keeps no id from an earlier refresh.
+                fileModel.batchSearchId = 0;
                 if (fileModel.IsLinked)
                 {
                     string path = "";
@@ -2207,6 +2221,10 @@ namespace epdmconnector
                         {
                             switch (_connectionManager.YesNoCancelMsgBox(ResourceHelper.GetResourceString("SwPDMFileCannotbeAddedInVault", name, GetProblemDescr(data.mlLongData1)), null, null, null))
                             {
+                                // Yes adds this file over the one in the vault.
+                                case UserChoice.Yes:
+                                    eCommand = (int)EdmAddCmdResFlags.EdmAddCmdRes_Overwrite;
+                                    break;
                                 // Retry is treated as "no to all", so this and every later
                                 // conflict are skipped. yesToAll is never set in the shown code.
                                 case UserChoice.Retry:

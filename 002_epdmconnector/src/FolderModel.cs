@@ -538,10 +538,12 @@ namespace epdmconnector
             if (this.GetEdmFolder != null)
                 startPath = this.GetEdmFolder.LocalPath;
 
-            SetEdmFolder = Connection.SelectFolder(startPath, ResourceHelper.GetResourceString("SelectFolderPrompt", message));
-            // A null selection means the dialog was cancelled, and it is turned into an abort.
-            if (this.GetEdmFolder == null)
+            var selectedFolder = Connection.SelectFolder(startPath, ResourceHelper.GetResourceString("SelectFolderPrompt", message));
+            // A null selection means the dialog was cancelled, and it is turned into an abort that
+            // leaves the current link untouched.
+            if (selectedFolder == null)
                 throw new UserAbortedException();
+            SetEdmFolder = selectedFolder;
         }
         #endregion
 

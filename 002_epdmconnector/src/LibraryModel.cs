@@ -230,7 +230,7 @@ namespace epdmconnector
 
                 _logger.Debug($"Moving part file from '{m.LocalPath}' to '{new_local_path}'");
 
-                IEdmFolder5 folder = this.Connection.GetFolderFromPath(new_local_path);
+                IEdmFolder5 folder = this.Connection.GetFolderFromPath(Path.GetDirectoryName(new_local_path));
                 if (folder == null)
                     folder = this.RootFolder.GetEdmFolder.CreateFolderPath(new_path, 0);
 

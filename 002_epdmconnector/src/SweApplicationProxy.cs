@@ -318,9 +318,8 @@ namespace epdmconnector
             // The cached project is cleared so that SweProject reads the project the command has
             // just created and made current.
             _sweProject = null;
-            // The name goes into the command line unquoted; a name with spaces would be split into
-            // separate arguments.
-            string ncommand = "ewNewProjectNoProperties " + projectName + " EN";
+            // The name is quoted, so a name with spaces stays one argument of the command line.
+            string ncommand = "ewNewProjectNoProperties \"" + projectName + "\" EN";
             logger.Debug("SweApplication.runCommand(" + ncommand + ")");
             SweApplication.runCommand(ncommand);
             logger.Debug("SweProject.setName" + projectName);
@@ -337,6 +336,7 @@ namespace epdmconnector
             dynamic unarchivedProject =
                 SweEnvironment.getEwProjectManager(out errorCode)
                     .unarchive(archivePath, true, out errorCode);
+            SweHelper.CheckSWEError(errorCode, "unarchive " + archivePath);
             // An archive that holds more than one project is rejected; only a single project ID is
             // returned. An empty result is not checked before indexing.
             if (unarchivedProject.Length > 1)
@@ -498,10 +498,9 @@ namespace epdmconnector
         private string GetValueFromConfig(string section, string key, bool removeSlash = false)
         {
             // The config file is loaded once, on the first request, and reused afterwards; a
-            // missing file throws every time because pdmConfig is already set before the check.
+            // missing file throws on every request, because pdmConfig is set only after the check.
             if (pdmConfig == null)
             {
-                pdmConfig = new PDMConfig();
                 string applicationStartupPath = Path.GetDirectoryName(
                     new Uri((Assembly.GetEntryAssembly() ?? Assembly.GetExecutingAssembly()).CodeBase).LocalPath);
                 string configPath = Path.Combine(applicationStartupPath, CONFIG_NAME);
@@ -510,6 +509,7 @@ namespace epdmconnector
                     throw new IntegrationException("ConfigFileNotFound", configPath);
                 }
 
+                pdmConfig = new PDMConfig();
                 pdmConfig.LoadFromFile(Path.Combine(applicationStartupPath, CONFIG_NAME));
             }
 

@@ -32,10 +32,14 @@ namespace epdmconnector
         {
             get
             {
-                // The error code is discarded, so a failed read returns whatever the API gives
-                // without any log.
+                // A failed read is logged, as in GetFieldValue, and returns whatever the API gives.
                 EwErrorCode err = EwErrorCode.EW_NO_ERROR;
-                return _sweBook.getTag(out err);
+                string tag = _sweBook.getTag(out err);
+                if (err != EwErrorCode.EW_NO_ERROR)
+                {
+                    logger.Warn($"Tag: Failed to read the tag of SWE Book {_sweBook.getID()}: {err}");
+                }
+                return tag;
             }
         }
 

@@ -242,6 +242,8 @@ namespace epdmconnector
         public override void SetFieldValue(string field, object value)
         {
             var p = StringUtil.GetPropertyCodeAndVariable<SweCableReferenceProperties>(field, out string code, out string variable);
+            // A branch that writes nothing leaves no code from an earlier call.
+            errcode = EwAPI.EwErrorCode.EW_NO_ERROR;
             switch (p)
             {
                 case SweCableReferenceProperties.ArticleNumber:
@@ -351,10 +353,11 @@ namespace epdmconnector
 
             }
 
-            // Errors are logged and ignored; a branch that never sets errcode leaves the earlier
-            // code in place.
-            if (errcode > 0)
-                bd.Warn($"SweUpdateCableProperty {SweId}:{field} finished with errcode {errcode}, continuing");
+            // Errors are logged and ignored. The code is kept before SweId, whose read sets
+            // errcode.
+            var failedCode = errcode;
+            if (failedCode > 0)
+                bd.Warn($"SweUpdateCableProperty {SweId}:{field} finished with errcode {failedCode}, continuing");
         }
 
         /// <summary>

@@ -1169,7 +1169,8 @@ namespace epdmconnector {
 
 
         /// <summary>
-        /// Opened lazily on first use and kept open until Dispose. The database name is built from
+        /// Opened lazily on first use and kept open until Dispose; a failed open is tried again on
+        /// the next use. The database name is built from
         /// ProjectId, so the connection stays bound to the id in effect when it was first opened.
         /// </summary>
         public SqlConnection ProjectDbConnection {
@@ -1182,6 +1183,7 @@ namespace epdmconnector {
                     try { 
                         _projectDbConnection.Open();
                     } catch (SqlException e) {
+                        _projectDbConnection = null;
                         throw new ConfigException("ProjectDBConnectionError", e, connectionString);
                     }
                 }
@@ -1199,6 +1201,7 @@ namespace epdmconnector {
                     try { 
                         _projectsDbConnection.Open();
                     } catch (SqlException e) {
+                        _projectsDbConnection = null;
                         throw new ConfigException("ProjectDBConnectionError", e, connectionString);
                     }
                 }

@@ -47,10 +47,9 @@ namespace epdmconnector
 
         public void Dispose()
         {
-            // The classification connection is not disposed here, only the two catalog
-            // connections.
             _catalogDbConnection?.Dispose();
             _cableCatalogDbConnection?.Dispose();
+            _classificationDbConnection?.Dispose();
         }
 
         public EdaPurchasedPartModel SearchPartByManufacturerAndReference(string manufacturer, string reference)
@@ -157,7 +156,8 @@ namespace epdmconnector
             get
             {
                 // Opened once on first use and kept open for the life of this instance; an open
-                // failure surfaces as a ConfigException carrying the connection string.
+                // failure surfaces as a ConfigException carrying the connection string, and the
+                // next use tries again.
                 if (_catalogDbConnection == null)
                 {
                     string connectionString = SweImplementation.BuildConnectionString(SweImplementation.GetSettingValue(SsaSettingCode.ProgramCatalogConnect));
@@ -168,6 +168,7 @@ namespace epdmconnector
                     }
                     catch (SqlException e)
                     {
+                        _catalogDbConnection = null;
                         throw new ConfigException("LibraryDBConnectionError", e, connectionString);
                     }
                 }
@@ -223,6 +224,7 @@ namespace epdmconnector
                     }
                     catch (SqlException e)
                     {
+                        _cableCatalogDbConnection = null;
                         throw new ConfigException("LibraryDBConnectionError", e, connectionString);
                     }
                 }
@@ -275,6 +277,7 @@ namespace epdmconnector
                     }
                     catch (SqlException e)
                     {
+                        _classificationDbConnection = null;
                         throw new ConfigException("LibraryDBConnectionError", e, connectionString);
                     }
                 }
@@ -323,6 +326,7 @@ namespace epdmconnector
             }
         }
         private List<SqlClassificationInfo> _sqlClassificationInfos;
+        private string _sqlClassificationLanguage;
         /// <summary>
         /// Returns the class path from root to leaf joined by backslashes, or null when no node
         /// matches both ids.
@@ -330,24 +334,27 @@ namespace epdmconnector
         public object SQLPartClassName(int nod_cla_id, int nod_clauid, string variable)
         {
             string retName = null;
-            // The node list is cached on the first call, so the language from that first call is
-            // used for every later call regardless of variable.
-            if (_sqlClassificationInfos == null)
+            // The node list is cached for the language of the last load and loaded again for
+            // another language.
+            string lang = string.IsNullOrWhiteSpace(variable) ? CurrentLanguage : variable;
+            if (_sqlClassificationInfos == null || lang != _sqlClassificationLanguage)
             {
-                string lang = string.IsNullOrWhiteSpace(variable) ? CurrentLanguage : variable;
                 string sqlText =
                     $@"SELECT [nod_id],nod_cla_id,t.tra_0,[nod_nod_id],nod_clauid FROM [tew_classification].[tew].[tew_node] c INNER JOIN tew_translatedtext t on c.nod_id = t.tra_objectid and t.tra_lan_strid = '{lang?.Replace("'", "''")}'";
                 //Lets get all informations needed once and then iterate manually
-                _sqlClassificationInfos = new List<SqlClassificationInfo>();
-                // The casts throw on DBNull, so a node whose columns are NULL stops the load.
-                IterateSqlSelect(ClassificationDbConnection, sqlText, row => _sqlClassificationInfos.Add(new SqlClassificationInfo
+                var infos = new List<SqlClassificationInfo>();
+                // A NULL parent (a root node) reads as 0 and a NULL name as null. The list is
+                // cached only once it is loaded whole.
+                IterateSqlSelect(ClassificationDbConnection, sqlText, row => infos.Add(new SqlClassificationInfo
                 {
                     nod_id = (int)row["nod_id"],
                     nod_cla_id = (int)row["nod_cla_id"],
-                    tra_0 = (string)row["tra_0"],
-                    nod_nod_id = (int)row["nod_nod_id"],           
+                    tra_0 = row["tra_0"] as string,
+                    nod_nod_id = row["nod_nod_id"] as int? ?? 0,
                     nod_clauid = (int)row["nod_clauid"],           
                 }));
+                _sqlClassificationInfos = infos;
+                _sqlClassificationLanguage = lang;
             }
             SqlClassificationInfo info = _sqlClassificationInfos
                  .Find(c => c.nod_clauid == nod_clauid && c.nod_cla_id == nod_cla_id);
@@ -384,8 +391,7 @@ namespace epdmconnector
             ClassificationInfo info = _classificationInfos
                 .Find(classInfo => classInfo.classId == classId && classInfo.classType == partType);
 
-            // A missing translation falls back to "en"; ancestors are then read in "en" as well,
-            // which throws KeyNotFoundException if an ancestor also lacks it.
+            // A missing translation falls back to "en", for the class and for each ancestor.
             if (info != null && !info.className.ContainsKey(lang))
             {
                 logger.Error($"Cannot find translation for a class name to a language {lang}, so taking english name instead");
@@ -398,17 +404,13 @@ namespace epdmconnector
             while ((info = _classificationInfos
                    .Find(classInfo => classInfo.internalClassId == info?.internalParentId)) != null)
             {
-                retName = info.className[lang] + "\\" + retName;
+                retName = (info.className.ContainsKey(lang) ? info.className[lang] : info.className["en"]) + "\\" + retName;
             }
 
             return retName;
         }
 
-        /// <summary>
-        /// Reads the field directly, so it throws if no proxy was given and SweImplementation has
-        /// not yet been read.
-        /// </summary>
-        public string CurrentLanguage => sweApplicationProxy.SweApplicationLanguage;
+        public string CurrentLanguage => SweImplementation.SweApplicationLanguage;
 
         #endregion
         public IEnumerable<EdaPurchasedPartModel> SearchManufacturerParts(string filter)

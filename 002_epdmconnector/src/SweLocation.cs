@@ -67,14 +67,13 @@ namespace epdmconnector
 
             logger.Debug("Reading 3D Assembly path for a location " + this.TagPath);
 
-            if (_sweLocation != null)
+            // Location reacquires the object after ResetSweFileComPointer has cleared it.
+            if (Location != null)
             {
-                string asmFileName = _sweLocation.getAssociated3dAssemblyFile(out errCode);
+                string asmFileName = Location.getAssociated3dAssemblyFile(out errCode);
 
                 if (!string.IsNullOrWhiteSpace(asmFileName))
                 {
-                    // Uses Location rather than _sweLocation, but _sweLocation was checked
-                    // non-null just above, so no reacquisition happens here.
                     returnValue = projectDesign.SweImplementation.GetLocationSw3DFilePath(asmFileName, Location.getID());
                 }
             }

@@ -320,6 +320,8 @@ namespace epdmconnector
             var p = StringUtil.GetPropertyCodeAndVariable<SwePurchasedPartProperties>(field, out code, out variable);
             // Same rule as for reading: a non-numeric code means channel 0.
             Int32.TryParse(code, out int channel);
+            // A branch that writes nothing leaves no code from an earlier call.
+            errcode = EwAPI.EwErrorCode.EW_NO_ERROR;
             switch (p)
             {
                 case SwePurchasedPartProperties.a2DConnectionLabelSymbolName:
@@ -474,10 +476,11 @@ namespace epdmconnector
 
             }
 
-            // Nonzero error codes are logged and the write goes on; no exception is raised. PartId
-            // and ClassName leave errcode as it was from the previous call.
-            if (errcode > 0)
-                bd.Warn($"SweUpdatePartProperty {SweId}:{field} finished with errcode {errcode}, continuing");
+            // Nonzero error codes are logged and the write goes on; no exception is raised. The
+            // code is kept before SweId, whose read sets errcode.
+            var failedCode = errcode;
+            if (failedCode > 0)
+                bd.Warn($"SweUpdatePartProperty {SweId}:{field} finished with errcode {failedCode}, continuing");
         }
 
 

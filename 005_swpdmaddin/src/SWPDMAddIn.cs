@@ -261,16 +261,12 @@ namespace swpdm_addin
                     }
                 }
             }
-            catch (COMException e)
+            catch (COMException e) when (e.ErrorCode == -2147221021)
             {
                 // This HRESULT is matched to the "SweNotAvailable" message. Any other COMException
-                // is swallowed without a message or a log entry, because it doesn't reach the
-                // general handler below.
-                if (e.ErrorCode == -2147221021)
-                {
-                    MessageBox.Show(ResourceHelper.GetResourceString("SweNotAvailable"));
-                    Logger.Error(ResourceHelper.GetResourceString("SweNotAvailable"));
-                }
+                // goes to the general handler below.
+                MessageBox.Show(ResourceHelper.GetResourceString("SweNotAvailable"));
+                Logger.Error(ResourceHelper.GetResourceString("SweNotAvailable"));
             }
             catch (Exception ex)
             {

@@ -6,6 +6,7 @@ using System.IO;
 using System.IO.Compression;
 using System.Linq;
 using System.Reflection;
+using System.Text.RegularExpressions;
 using EwAPI.State;
 using static EwAPI.Result;
 
@@ -157,13 +158,13 @@ namespace EwAPI
             var arguments = space < 0 ? "" : line.Substring(space + 1).Trim();
             if (name == "ewNewProjectNoProperties")
             {
-                return NewProject(arguments.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries));
+                return NewProject(Regex.Matches(arguments, "\"[^\"]*\"|\\S+").Cast<Match>().Select(m => m.Value.Trim('"')).ToArray());
             }
 
             return commands.TryGetValue(name, out var registered) ? registered.execute(new EwCommandContextX(arguments)) : EwErrorCode.EW_UNKNOWN_COMMAND;
         }
 
-        // "ewNewProjectNoProperties <name> <language>": an empty project, made current.
+        // "ewNewProjectNoProperties <name> <language>", a name with spaces in quotes: an empty project, made current.
         private EwErrorCode NewProject(string[] words)
         {
             if (words.Length == 0)

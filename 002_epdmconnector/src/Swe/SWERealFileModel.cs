@@ -154,11 +154,12 @@ namespace epdmconnector.Swe
             }
 
             // A failed read is only logged; the returned value is still whatever the API gave
-            // back.
+            // back. The code is kept before SweId, whose read resets errCode.
             if (errCode != EwAPI.EwErrorCode.EW_NO_ERROR)
             {
+                var failedCode = errCode;
                 bd.Warn(
-                    $"{nameof(GetFieldValue)}: Failed to read property {propertyCode} for SWE File {this.SweId}: {errCode}");
+                    $"{nameof(GetFieldValue)}: Failed to read property {propertyCode} for SWE File {this.SweId}: {failedCode}");
             }
 
             return value;
@@ -216,6 +217,14 @@ namespace epdmconnector.Swe
                     throw new System.ArgumentException("SWE Full Name property is readonly");
                 default:
                     throw new System.ArgumentException("SWEFile: Unkown property for evaluation: " + field);
+            }
+
+            // A failed write is logged as a failed read is.
+            if (errCode != EwAPI.EwErrorCode.EW_NO_ERROR)
+            {
+                var failedCode = errCode;
+                bd.Warn(
+                    $"{nameof(SetFieldValue)}: Failed to write property {propertyCode} for SWE File {this.SweId}: {failedCode}");
             }
         }
 

@@ -266,6 +266,8 @@ namespace SSA.Helpers
 		/// </summary>
 		private static void SetVisibleRows(MainWindow window, bool visible, double height, ShowPropertiesFlags showPropertiesFlags)
 		{
+			// Without flags the rows take the defaults: every optional row hidden.
+			showPropertiesFlags = showPropertiesFlags ?? new ShowPropertiesFlags();
 			window.rowFleNameRule.Height = new GridLength(visible && showPropertiesFlags.ShowNameRule ? height : 0);
 			window.txtFleNameRule.IsEnabled = visible && showPropertiesFlags.EnableNameRule;
 			window.btnFleNameRuleEdit.IsEnabled = visible && showPropertiesFlags.EnableNameRule;

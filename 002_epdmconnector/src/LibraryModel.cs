@@ -234,10 +234,8 @@ namespace epdmconnector
                 if (folder == null)
                     folder = this.RootFolder.GetEdmFolder.CreateFolderPath(new_path, 0);
 
+                // Move resets the local path, so the next comparison uses the new location.
                 m.Move(folder.ID);
-                // The local path is reset after the move so the next comparison uses the new
-                // location.
-                m.ResetLocalPath();
             }
         }
 

@@ -107,8 +107,7 @@ namespace swpdm_addin
                 return null;
             }
 
-            var folder = edmFile.GetNextFolder(pos);
-            return folder;
+            return edmFile.GetNextFolder(pos);
         }
 
         /**

@@ -14,7 +14,7 @@ namespace swe_addin.Commands
             return "PdmConnectorCommandSelectVault";
         }
         
-        public override void RunCommand(CommandContext commandContextX)
+        public override void RunCommand(CommandContext commandContext)
         {
             // A connection manager is created lazily when none was injected, so the vault list can
             // still be read.
@@ -55,8 +55,7 @@ namespace swe_addin.Commands
             }
 
             // The previously stored vault is passed in so the dialog can offer it again.
-            var dialog = UserConfigManager.AskVault(vaultList, previousVault);
-            return dialog.ToString();
+            return UserConfigManager.AskVault(vaultList, previousVault);
         }
     }
 }

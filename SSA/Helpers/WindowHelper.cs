@@ -55,15 +55,15 @@ namespace SSA.Helpers
 		/// resource shows that key itself. For example, blank UIName and ModelId "Cable" looks up
 		/// "Cable" and shows "Cable" if no resource exists.
 		/// </summary>
-		public static string GetModelUIName(string ModelId, SsaConfigurationSection ssaConfig)
+		public static string GetModelUIName(string modelId, SsaConfigurationSection ssaConfig)
 		{
-			var AddinConfig = ssaConfig.FindObjectByModelId(ModelId);
-			string rslt= (AddinConfig?.UIName);
-			if (string.IsNullOrWhiteSpace(rslt))
+			var objectConfig = ssaConfig.FindObjectByModelId(modelId);
+			string uiName = objectConfig?.UIName;
+			if (string.IsNullOrWhiteSpace(uiName))
 			{
-				rslt = ModelId;
+				uiName = modelId;
 			}
-			return SW.Common.Helpers.ResourceHelper.GetResourceString(rslt) ?? rslt;
+			return SW.Common.Helpers.ResourceHelper.GetResourceString(uiName) ?? uiName;
 		}
 
 		public static string GetValueFromRegistry(string path, string key, bool removeSlash = false)

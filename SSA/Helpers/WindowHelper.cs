@@ -378,7 +378,7 @@ namespace SSA.Helpers
 				{
 					if (except == null || !except.Contains(c))
 					{
-						(controls.Current as Control).IsEnabled = (checkbox.IsChecked != true);
+						c.IsEnabled = (checkbox.IsChecked != true);
 					}
 				}
 			}

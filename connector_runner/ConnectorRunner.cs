@@ -103,8 +103,7 @@ namespace connector_runner
                 case "SyncParts":
                     // Only synchronisation starts this application proxy, and it does so before
                     // the module runs.
-                    var swe = new SweApplicationProxy(null, null);
-                    swe.LaunchSwe();
+                    new SweApplicationProxy(null, null).LaunchSwe();
                     logger.Debug("Calling SyncParts from the connector runner");
                     new SyncPartsModule().Run(args);
                     break;
@@ -113,14 +112,14 @@ namespace connector_runner
                     logger.Debug("Calling select vault from the connector runner");
                     // A blank or whitespace answer counts as a cancel and returns before anything
                     // is saved.
-                    var currentVault = UserConfigManager.AskVault(_swpdmConnection.GetVaultsList(false), "");
-                    if (string.IsNullOrWhiteSpace(currentVault))
+                    var selectedVault = UserConfigManager.AskVault(_swpdmConnection.GetVaultsList(false), "");
+                    if (string.IsNullOrWhiteSpace(selectedVault))
                     {
                         logger.Debug("User did not select the vault");
                         return;
                     }
 
-                    UserConfigManager.SaveUserConfig(currentVault);
+                    UserConfigManager.SaveUserConfig(selectedVault);
                     break;
 
                 case "SSA":

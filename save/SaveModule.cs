@@ -46,9 +46,8 @@ namespace save
 		public override void Run(string[] args)
 		{
 			// The steps run in this order, and each one relies on state the earlier ones set up,
-			// so reordering them breaks the chain. The array size must equal the number of
-			// entries.
-			Steps = new Action[12]
+			// so reordering them breaks the chain.
+			Steps = new Action[]
 			{
 				ConnectingVault,
 				ReadingDesignInformation,

@@ -557,13 +557,13 @@ namespace epdmconnector
             return _vaultName;
         }
 
-        public List<IEdmObject5> SearchObjectsByName(string v, EdmObjectType type, int parentFolderId = -1, bool searchInSubfolders = false)
+        public List<IEdmObject5> SearchObjectsByName(string name, EdmObjectType type, int parentFolderId = -1, bool searchInSubfolders = false)
         {
-            _logger.Debug($"SearchObjectsByName: name {v}: type {type} parent folder id: {parentFolderId} search subfolders: {searchInSubfolders}");
+            _logger.Debug($"SearchObjectsByName: name {name}: type {type} parent folder id: {parentFolderId} search subfolders: {searchInSubfolders}");
 
             // An empty name throws here. A null or empty string would otherwise search with no
             // name filter at all.
-            if (string.IsNullOrEmpty(v))
+            if (string.IsNullOrEmpty(name))
             {
                 throw new ArgumentNullException($"Search for objects of {type} is called for empty string");
             }
@@ -583,7 +583,7 @@ namespace epdmconnector
 
             List<IEdmObject5> res = new List<IEdmObject5>();
 
-            search.FileName = v;
+            search.FileName = name;
 
             Stopwatch st1 = Stopwatch.StartNew();
             IEdmSearchResult5 result = null;
@@ -597,7 +597,6 @@ namespace epdmconnector
             {
                 _logger.Debug($"Exception happened on GetFirstResult call {e.ToString()}");
             }
-            IEdmObject5 resultObject = null;
             // Results with ID 0 are dropped. The search can return such empty entries
             // intermittently.
             while (result != null)
@@ -606,8 +605,7 @@ namespace epdmconnector
                 //No info in the Forum: https://forum.solidworks.com/thread/255940
                 if (result.ID != 0)
                 {
-                    resultObject = result;
-                    res.Add(resultObject);
+                    res.Add(result);
                 }
                 result = search.GetNextResult();
             }
@@ -618,29 +616,29 @@ namespace epdmconnector
             return res;
         }
 
-        public IEdmObject5 SearchObjectByName(string v, EdmObjectType type, int parentFolderId = -1, bool searchInSubfolders = false)
+        public IEdmObject5 SearchObjectByName(string name, EdmObjectType type, int parentFolderId = -1, bool searchInSubfolders = false)
         {
-            var arrobjects = SearchObjectsByName(v, type, parentFolderId, searchInSubfolders);
+            var objects = SearchObjectsByName(name, type, parentFolderId, searchInSubfolders);
 
-            if (arrobjects == null)
+            if (objects == null)
                 return null;
 
-            using (var p = arrobjects.GetEnumerator())
+            using (var enumerator = objects.GetEnumerator())
             {
                 // This returns only the first match. With several hits the choice depends on the
                 // search order.
-                if (p.MoveNext())
+                if (enumerator.MoveNext())
                 {
-                    return p.Current;
+                    return enumerator.Current;
                 }
             }
             return null;
 
         }
 
-        public virtual FolderModel SearchFolderByName(string v)
+        public virtual FolderModel SearchFolderByName(string name)
         {
-            var searchResult = SearchObjectByName(v, EdmObjectType.EdmObject_Folder, -1, true) as IEdmFolder5;
+            var searchResult = SearchObjectByName(name, EdmObjectType.EdmObject_Folder, -1, true) as IEdmFolder5;
 
             // A FolderModel is always returned, even when the search finds nothing; in that case
             // SetEdmFolder is null.

@@ -38,7 +38,7 @@ namespace epdmconnector
         /// </summary>
         void Connect(string? vaultName = null);
         string? GetVaultName();
-        FolderModel SearchFolderByName(string v);
+        FolderModel SearchFolderByName(string name);
         /// <summary>
         /// A parentFolderId of -1 is the default when no parent folder is given; by default
         /// subfolders are not searched and properties are refreshed.

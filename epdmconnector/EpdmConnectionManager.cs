@@ -165,9 +165,9 @@ namespace epdmconnector
                             {
                                 return null;
                             }
-                            var getLocalPath = fileWithDeletedID.GetLocalPath(firstFolder.ID);
+                            var localPath = fileWithDeletedID.GetLocalPath(firstFolder.ID);
                             //Let's check if EPDM assigned a file with this path a new ID
-                            var newIDfile = GetFileFromPath(getLocalPath);
+                            var newIDfile = GetFileFromPath(localPath);
                             var newID = newIDfile?.ID;
                             if (newID != fileWithDeletedID.ID)
                             {
@@ -186,18 +186,18 @@ namespace epdmconnector
                         _logger.Debug("EPDM-56: ensure folder is not deleted");
                         if (IsObjectDeleted(res))
                         {
-                            var fileWithDeletedID = res as IEdmFolder5;
-                            if (fileWithDeletedID == null)
+                            var folderWithDeletedID = res as IEdmFolder5;
+                            if (folderWithDeletedID == null)
                             {
                                 return null;
                             }
-                            var getLocalPath = fileWithDeletedID.LocalPath;
+                            var localPath = folderWithDeletedID.LocalPath;
                             //Let's check if EPDM assigned a file with this path a new ID
-                            var newIDfolder = GetFolderFromPath(getLocalPath);
+                            var newIDfolder = GetFolderFromPath(localPath);
                             var newID = newIDfolder?.ID;
-                            if (newID != fileWithDeletedID.ID)
+                            if (newID != folderWithDeletedID.ID)
                             {
-                                _logger.Warn($"EPDM: There is a folder with a different ID {newIDfolder?.ID} instead of {fileWithDeletedID.ID}. Was deleted? Switching to new ID.");
+                                _logger.Warn($"EPDM: There is a folder with a different ID {newIDfolder?.ID} instead of {folderWithDeletedID.ID}. Was deleted? Switching to new ID.");
                                 res = newIDfolder;
                             }
                         }

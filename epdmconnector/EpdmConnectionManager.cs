@@ -739,9 +739,9 @@ namespace epdmconnector
                     string err;
                     fileModel.FileId = 0;
                     Vault.GetErrorString(addedFile.mhResult, out msg, out err);
-                    var ex = fileModel.ToString("F") + ": " + msg + ": " + err;
-                    var ex1 = fileModel.FileNameOrDefault + ": " + msg + ": " + err;
-                    string info = $"{nameof(ProcessAddToVaultResults)}: failed to create " + ex;
+                    var detailedError = fileModel.ToString("F") + ": " + msg + ": " + err;
+                    var fileError = fileModel.FileNameOrDefault + ": " + msg + ": " + err;
+                    string info = $"{nameof(ProcessAddToVaultResults)}: failed to create " + detailedError;
                     // A user cancellation inside the vault is only logged, not reported as an
                     // error.
                     if (msg.Contains("E_EDM_CANCELLED_BY_USER"))
@@ -752,7 +752,7 @@ namespace epdmconnector
                     _logger.Error(info);
                     // On other failures the user chooses to go on or abort, and aborting stops all
                     // remaining results.
-                    if (!UserInteractionProvider.AskUserAboutError("AddFileToVaultError", ex1, false))
+                    if (!UserInteractionProvider.AskUserAboutError("AddFileToVaultError", fileError, false))
                     {
                         throw new UserAbortedException();
                     }
@@ -1852,12 +1852,10 @@ namespace epdmconnector
 
         private void ProcessGetObjectsError(EdmObjectInfo objectInfo, string objectName)
         {
-            string msg;
-            string err;
-            // The two out strings are named in swapped order compared with
-            // ProcessAddToVaultResults.
-            Vault.GetErrorString(objectInfo.mhResult, out err, out msg);
-            _logger.Warn($"GetObects call returned bad result for object {objectName}. HRESULT: {objectInfo.mhResult}. '{err} : {msg}'");
+            string errorName;
+            string errorDescription;
+            Vault.GetErrorString(objectInfo.mhResult, out errorName, out errorDescription);
+            _logger.Warn($"GetObects call returned bad result for object {objectName}. HRESULT: {objectInfo.mhResult}. '{errorName} : {errorDescription}'");
         }
 
         private void SearchForParts(List<BaseFileModel> fileModelsToSearch, int parentFolderId = -1, bool searchInSubfolders = false)

@@ -390,11 +390,11 @@ namespace epdmconnector
             }
 
             object param = 0;
-            (datacardView as IEdmCardView63).SetFocus(ref param);
+            datacardView.SetFocus(ref param);
             if (allowEdit)
             {
                 param = null;
-                (datacardView as IEdmCardView63).Update(EdmCardViewUpdateType.EdmCardViewUpdate_AllowEdit, ref param);
+                datacardView.Update(EdmCardViewUpdateType.EdmCardViewUpdate_AllowEdit, ref param);
             }
             datacardView.GetCardSize(out cardWidth, out cardHeight);
             datacardView.ShowWindow(true);

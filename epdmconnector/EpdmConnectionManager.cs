@@ -1771,7 +1771,7 @@ namespace epdmconnector
         {
             _logger.Debug($"{nameof(RefreshVaultLinksForFiles)} called for {fileModels.Count} files");
 
-            var vault9 = Vault as IEdmVault9;
+            var vault = Vault as IEdmVault9;
 
             List<BaseFileModel> filesWithIds = new List<BaseFileModel>();
             foreach (BaseFileModel file in fileModels)
@@ -1798,7 +1798,7 @@ namespace epdmconnector
             }
 
             _logger.Debug($"Calling GetObjects for {array.Length} files");
-            vault9.GetObjects(ref array);
+            vault.GetObjects(ref array);
             foreach (var fileInfo in array)
             {
                 CheckUserCancellation();
@@ -1830,13 +1830,13 @@ namespace epdmconnector
                 {
                     /* reading the local path reveals purged files 
                      * (they have matching IDs, but the files are gone in transaction log) */
-                    string unused = "";
+                    string localPath = "";
                     try
                     {
                         // Reading LocalPath throws for purged files, whose IDs still resolve. This
                         // is how they are detected and unlinked.
-                        unused = file.LocalPath;
-                        _logger.Debug($"Found SW PDM object file with ID {fileInfo.moObjectID} and path {unused}");
+                        localPath = file.LocalPath;
+                        _logger.Debug($"Found SW PDM object file with ID {fileInfo.moObjectID} and path {localPath}");
                         file.SearchedInPlm = true;
                     }
                     catch (InvalidOperationException)

@@ -680,12 +680,12 @@ namespace epdmconnector
 
             // The result array is sized to the number of queued files so that CommitAdd can fill
             // one entry per file.
-            EdmFileInfo[] rval = new EdmFileInfo[addedFiles];
+            EdmFileInfo[] addResults = new EdmFileInfo[addedFiles];
             try
             {
                 _logger.Debug("Calling add files operation");
                 batchAdder.CommitAdd(Hwnd,
-                    ref rval,
+                    ref addResults,
                     1,
                     new CallbackBatchAdd(this, Interactive));
 
@@ -711,11 +711,11 @@ namespace epdmconnector
             // up their new vault objects.
             RefreshVaultLinksForFiles(folder);
 
-            for (var i = rval.GetLowerBound(0); i <= rval.GetUpperBound(0); i++)
+            for (var i = addResults.GetLowerBound(0); i <= addResults.GetUpperBound(0); i++)
             {
                 CheckUserCancellation();
 
-                ProcessAddToVaultResults(folder, rval[i]);
+                ProcessAddToVaultResults(folder, addResults[i]);
             }
         }
 
@@ -894,8 +894,8 @@ namespace epdmconnector
                 _logger.Debug($"CheckinFolder: user selected for checkin {path} in {extName}.");
                 object selected = null;
                 refItem.GetProperty(EdmRefItemProperty.EdmRefItem_Selected, out selected);
-                object canUn = null;
-                refItem.GetProperty(EdmRefItemProperty.EdmRefItem_CanUndoFlag, out canUn);
+                object canUndo = null;
+                refItem.GetProperty(EdmRefItemProperty.EdmRefItem_CanUndoFlag, out canUndo);
                 object unused = null;
                 refItem.GetProperty(EdmRefItemProperty.EdmRefItem_Unused625, out unused);
                 BaseFileModel fileModel = folder.GetModelByName((string)path);
@@ -904,7 +904,7 @@ namespace epdmconnector
                 {
                     // When a file can be undone and has an EDA source, that source is marked for
                     // local removal.
-                    if ((bool)canUn && fm.EdaFile != null)
+                    if ((bool)canUndo && fm.EdaFile != null)
                     {
                         fm.EdaFile.RemoveLocal = true;
                     }
@@ -1453,10 +1453,10 @@ namespace epdmconnector
             {
                 if (ppoInfo[q].mbsBomName == derived_bom_name)
                 {
-                    int boomid = ppoInfo[q].mlBomID;
-                    _logger.Debug($"{nameof(search_derived_bom)}: found {boomid}");
+                    int bomId = ppoInfo[q].mlBomID;
+                    _logger.Debug($"{nameof(search_derived_bom)}: found {bomId}");
 
-                    return boomid;
+                    return bomId;
                 }
             }
             _logger.Debug("search_derived_bom: not found");
@@ -1694,21 +1694,21 @@ namespace epdmconnector
 
             try
             {
-                foreach (var v2 in names)
+                foreach (var name in names)
                 {
-                    _logger.Debug($"{nameof(ReadVariables)}: {file.ID}; reading {v2}");
+                    _logger.Debug($"{nameof(ReadVariables)}: {file.ID}; reading {name}");
                     object vResult = null;
                     if (oEnumVar == null)
                     {
-                        oLocalVar?.GetVar(v2, "", out vResult);
+                        oLocalVar?.GetVar(name, "", out vResult);
                     }
                     else
                     {
-                        oEnumVar.GetVarFromDb(v2, "", out vResult);
+                        oEnumVar.GetVarFromDb(name, "", out vResult);
                     }
-                    _logger.Debug($"{nameof(ReadVariables)}: {file.ID}: {v2} = '{vResult}'");
+                    _logger.Debug($"{nameof(ReadVariables)}: {file.ID}: {name} = '{vResult}'");
 
-                    res[v2] = vResult;
+                    res[name] = vResult;
                 }
             }
             finally

@@ -291,9 +291,8 @@ namespace epdmconnector
         {
             string key = "";
             string value = "";
-            IEdmPos5 pos = null;
             Dictionary<string, string> dic = new Dictionary<string, string>();
-            pos = dictionary.StringGetFirstPosition();
+            IEdmPos5 pos = dictionary.StringGetFirstPosition();
             while (!pos.IsNull)
             {
                 dictionary.StringGetNextAssoc(pos, out key, out value);
@@ -767,9 +766,8 @@ namespace epdmconnector
         public Stream GetResourceAsStream(string name)
         {
             Assembly myAssembly = Assembly.GetExecutingAssembly();
-            string foundFileName = name;
             // Single throws if zero or more than one resource name ends with the given name.
-            foundFileName = myAssembly.GetManifestResourceNames().Single(str => str.EndsWith(name));
+            string foundFileName = myAssembly.GetManifestResourceNames().Single(str => str.EndsWith(name));
 
             StreamReader input = new StreamReader(myAssembly.GetManifestResourceStream(foundFileName));
             return input.BaseStream;
@@ -1008,8 +1006,7 @@ namespace epdmconnector
             List<EdmSelItem> lst = new List<EdmSelItem>(fileModels.Count);
             foreach (BaseFileModel fileModel in fileModels)
             {
-                EdmSelItem item;
-                item = default(EdmSelItem);
+                EdmSelItem item = default(EdmSelItem);
                 item.mlDocID = fileModel.FileId;
                 item.mlProjID = fileModel.ParentFolderId;
                 lst.Add(item);
@@ -1419,8 +1416,7 @@ namespace epdmconnector
                 parentFolder = null;
                 return null;
             }
-            IEdmPos5 pos = null;
-            pos = strings.GetHeadPosition();
+            IEdmPos5 pos = strings.GetHeadPosition();
             string resultFile = strings.GetNext(pos);
             _logger.Debug("Selected file: " + resultFile);
 
@@ -1955,8 +1951,7 @@ namespace epdmconnector
         {
             _logger.Debug($"Refresh Files Properties called for {fileModelsToSearch.Count} files");
 
-            IEdmBatchListing3 batchLister = null;
-            batchLister = (IEdmBatchListing3)(Vault as IEdmVault7).CreateUtility(EdmUtility.EdmUtil_BatchList);
+            IEdmBatchListing3 batchLister = (IEdmBatchListing3)(Vault as IEdmVault7).CreateUtility(EdmUtility.EdmUtil_BatchList);
 
             // Search IDs start at 1, so a value of 1 after the loop means nothing was queued.
             int maxSearchId = 1;
@@ -2000,10 +1995,8 @@ namespace epdmconnector
             {
                 CheckUserCancellation();
 
-                int foundSearchId = 0;
-                int foundFileID = 0;
-                foundSearchId = file.mlParam;
-                foundFileID = file.mlFileID;
+                int foundSearchId = file.mlParam;
+                int foundFileID = file.mlFileID;
 
                 BaseFileModel fileModel = fileModelsToSearch.Find(x => x.batchSearchId == foundSearchId);
                 if (fileModel == null)
@@ -2047,13 +2040,11 @@ namespace epdmconnector
         public List<string> GetVaultVariablesList()
         {
             IEdmVariableMgr5 vMngr = (IEdmVariableMgr5)Vault;
-            IEdmPos5 pos = null;
-            pos = vMngr.GetFirstVariablePosition();
+            IEdmPos5 pos = vMngr.GetFirstVariablePosition();
             var res = new List<string>();
             while (!pos.IsNull)
             {
-                IEdmVariable5 objVariable = null;
-                objVariable = vMngr.GetNextVariable(pos);
+                IEdmVariable5 objVariable = vMngr.GetNextVariable(pos);
                 res.Add(objVariable.Name);
             }
             res.Sort();

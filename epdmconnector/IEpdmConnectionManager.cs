@@ -61,7 +61,7 @@ namespace epdmconnector
         /// </summary>
         IEdmObject5? GetObject(EdmObjectType type, int objectId);
         List<IEdmVersion8> GetFileVersions(IEdmFile5 file);
-        IEdmFile5? GetFileFromPath(string LocalPath);
+        IEdmFile5? GetFileFromPath(string localPath);
         IEdmFolder5? GetFolderFromPath(string localPath);
         void ShowFolder(int epdmId);
         void ShowFile(int epdmId);

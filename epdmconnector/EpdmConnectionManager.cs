@@ -2213,7 +2213,7 @@ namespace epdmconnector
                                     eCommand = (int)EdmAddCmdResFlags.EdmAddCmdRes_Overwrite;
                                     break;
                                 // Retry is treated as "no to all", so this and every later
-                                // conflict are skipped. yesToAll is never set in the shown code.
+                                // conflict are skipped. yesToAll is never set.
                                 case UserChoice.Retry:
                                     noToAll = true;
                                     break;

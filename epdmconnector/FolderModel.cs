@@ -89,9 +89,8 @@ namespace epdmconnector
         {
             string variablename = null;
             // The field string is split into a property code and, for variables, the variable
-            // name, which is returned through the ref argument.
-            var descr = StringUtil.GetPropertyCodeAndVariable<SwPdmFolderProperties>(field, out variablename);
-            switch (descr)
+            // name, which is returned through the out argument.
+            switch (StringUtil.GetPropertyCodeAndVariable<SwPdmFolderProperties>(field, out variablename))
             {
                 case SwPdmFolderProperties.Name:
                     return Name;
@@ -268,19 +267,18 @@ namespace epdmconnector
 
 
 
-        public BaseFileModel GetFile(string v)
+        public BaseFileModel GetFile(string fileName)
         {
             // Searches first so that _folder is set when the folder can be resolved.
             this.SearchInPlm();
 
-            IEdmFile5 edmf = null;
-            edmf = Connection.GetFileInFolder(_folder, v);
-            if (edmf == null)
+            IEdmFile5 edmFile = Connection.GetFileInFolder(_folder, fileName);
+            if (edmFile == null)
                 return null;
 
             // Pass null as the EDA file: the result is a vault-only model with no EDA counterpart.
             FileModel fm = new FileModel(Connection, this, null);
-            fm.SetEdmFile(edmf);
+            fm.SetEdmFile(edmFile);
             return fm;
         }
 
@@ -366,11 +364,11 @@ namespace epdmconnector
             var epdmValues = new Dictionary<string, object>();
 
             string fieldname = null;
-            foreach (var raw_v in values)
+            foreach (var entry in values)
             {
-                var propertyTid = StringUtil.GetPropertyCodeAndVariable<SwPdmFolderProperties>(raw_v.Key, out fieldname);
+                var propertyType = StringUtil.GetPropertyCodeAndVariable<SwPdmFolderProperties>(entry.Key, out fieldname);
 
-                switch (propertyTid)
+                switch (propertyType)
                 {
                     case SwPdmFolderProperties.Name:
                         // Name and ID come from the vault and cannot be written; any such key
@@ -379,10 +377,10 @@ namespace epdmconnector
                     case SwPdmFolderProperties.ID:
                         throw new ArgumentException(string.Format("Folder property {0} is Readonly", SwPdmFolderProperties.ID));
                     case SwPdmFolderProperties.Variable:
-                        epdmValues[fieldname] = raw_v.Value;
+                        epdmValues[fieldname] = entry.Value;
                         break;
                     default:
-                        throw new ArgumentException("SwPdm: Folder: Unkown property for evaluation: " + raw_v.Key);
+                        throw new ArgumentException("SwPdm: Folder: Unkown property for evaluation: " + entry.Key);
                 }
             }
             if (epdmValues.Count > 0)

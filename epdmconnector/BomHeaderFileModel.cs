@@ -38,19 +38,19 @@ namespace epdmconnector
                 {
                     // When an EDA BOM can be read, it is merged into the CAD references; otherwise
                     // a BOM is built from the CAD references alone.
-                    var b = this.EdaBomHeader?.ReadEdaBom(true, false);
-                    if (b != null)
+                    var edaBom = this.EdaBomHeader?.ReadEdaBom(true, false);
+                    if (edaBom != null)
                     {
-                        this.CadReferences.MergeWith(b);
+                        this.CadReferences.MergeWith(edaBom);
                     }
                     else
                     {
-                        b = new BomBase(null);
-                        b.MergeWith(this.CadReferences);
+                        edaBom = new BomBase(null);
+                        edaBom.MergeWith(this.CadReferences);
                     }
                     // PdmBom may still be null here if ReadPdmBom has not run; the diff is taken
                     // against whatever PdmBom holds at this moment.
-                    this._bomDiff = new BomDiffBase(this.PdmBom, b);
+                    this._bomDiff = new BomDiffBase(this.PdmBom, edaBom);
                 }
                 return this._bomDiff;
             }
@@ -76,13 +76,13 @@ namespace epdmconnector
             if (!this.IsLinked)
                 throw new InvalidOperationException($"{nameof(ReadPdmBom)}: Cannot read BOM - not linked to SW PDM ({this})");
 
-            FileReferenceList a = new FileReferenceList();
+            FileReferenceList arbitraryReferences = new FileReferenceList();
 
             // The reader fills both the BOM and the extra references list, and both are merged
             // into the PDM references.
-            this.PdmBom = this.Connection.ReadBom(this.EdmFile, this.Config.Bom, a);
+            this.PdmBom = this.Connection.ReadBom(this.EdmFile, this.Config.Bom, arbitraryReferences);
             this.PdmReferences.MergeWith(this.PdmBom);
-            this.PdmReferences.MergeWith(a);
+            this.PdmReferences.MergeWith(arbitraryReferences);
         }
 
 

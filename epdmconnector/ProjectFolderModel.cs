@@ -10,10 +10,10 @@ namespace epdmconnector
     {
         private readonly SweDesignModel _edaDesignModel;
         
-        public ProjectFolderModel(IEpdmConnectionManager connection,  SweDesignModel _edaDesignModel, string config="Default") :
+        public ProjectFolderModel(IEpdmConnectionManager connection,  SweDesignModel edaDesignModel, string config="Default") :
             base(connection, config)
         {
-            this._edaDesignModel = _edaDesignModel;
+            this._edaDesignModel = edaDesignModel;
         }
 
         public override System.Collections.Generic.Dictionary<string, object> RuleContext()

@@ -6,8 +6,6 @@ namespace epdmconnector.EpdmObjects
 {
     public class ProjectContainerFileModel : FileModel
     {
-        private SweDesignModel _sweDesignModel;
-
         public ProjectContainerFileModel(IEpdmConnectionManager connection, FolderModel parent, EdaBaseFileModel edaFile, string config = "Tewzip") : base(connection, parent, edaFile, config)
         {
         }

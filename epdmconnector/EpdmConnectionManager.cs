@@ -584,7 +584,7 @@ namespace epdmconnector
 
             search.FileName = name;
 
-            Stopwatch st1 = Stopwatch.StartNew();
+            Stopwatch stopwatch = Stopwatch.StartNew();
             IEdmSearchResult5 result = null;
             // A failure on the first result is logged and treated as no matches, so the method
             // returns an empty list rather than throwing.
@@ -609,8 +609,8 @@ namespace epdmconnector
                 result = search.GetNextResult();
             }
 
-            st1.Stop();
-            _logger.Debug($"SearchObjectsByName: found {res.Count} objects. Took {st1.ElapsedMilliseconds} ms");
+            stopwatch.Stop();
+            _logger.Debug($"SearchObjectsByName: found {res.Count} objects. Took {stopwatch.ElapsedMilliseconds} ms");
 
             return res;
         }
@@ -1528,13 +1528,13 @@ namespace epdmconnector
             _logger.Debug($"ReadPDMFileReferences: fileId {edmFile.ID}");
 
             var vfile2 = (IEdmFile7)edmFile;
-            var refEnum2 = edmFile as IEdmEnumeratorCustomReference7;
-            if (refEnum2 == null)
+            var refEnumerator = edmFile as IEdmEnumeratorCustomReference7;
+            if (refEnumerator == null)
             {
                 _logger.Debug("SWPDM API do not support reading of references. Skipping");
                 return;
             }
-            var refPos = refEnum2.GetFirstRefPosition();
+            var refPos = refEnumerator.GetFirstRefPosition();
 
             while (refPos != null && !refPos.IsNull)
             {
@@ -1542,7 +1542,7 @@ namespace epdmconnector
                 int unusedint1;
                 string unused;
                 int quantity;
-                refEnum2.GetNextRef2(refPos, out fileId, out unusedint1, out unused, out quantity);
+                refEnumerator.GetNextRef2(refPos, out fileId, out unusedint1, out unused, out quantity);
 
                 FileModel childFileModel = new FileModel(this, null, null, fileConfig);
                 childFileModel.FileId = fileId;
@@ -1857,7 +1857,7 @@ namespace epdmconnector
         private void SearchForParts(List<BaseFileModel> fileModelsToSearch, int parentFolderId = -1, bool searchInSubfolders = false)
         {
             _logger.Debug($"{nameof(SearchForParts)} called for {fileModelsToSearch.Count} files. parentFolderId={parentFolderId}. searchInSubfolders = {searchInSubfolders} ");
-            Stopwatch st1 = Stopwatch.StartNew();
+            Stopwatch stopwatch = Stopwatch.StartNew();
             var searchResult = SearchObjectsByName("%." + PurchasedPartFileModel.PURCHASED_PART_EXTENSION, EdmObjectType.EdmObject_File, parentFolderId, searchInSubfolders);
             foreach (IEdmObject5 part in searchResult)
             {
@@ -1876,8 +1876,8 @@ namespace epdmconnector
                 fileModel.SearchedInPlm = true;
             });
 
-            st1.Stop();
-            _logger.Debug($"{nameof(SearchForParts)} took {st1.ElapsedMilliseconds} mls");
+            stopwatch.Stop();
+            _logger.Debug($"{nameof(SearchForParts)} took {stopwatch.ElapsedMilliseconds} mls");
         }
 
         private void SearchForFiles(List<BaseFileModel> filesList, int parentFolderId, bool searchInSubfolders, List<int> existingIDs)
@@ -1989,9 +1989,9 @@ namespace epdmconnector
             varString.Append("\n").Append(String.Join("\n", properties));
             batchLister.CreateListEx(varString.ToString(), 0, ref columns, null);
 
-            EdmListFile[] retval = null;
-            batchLister.GetFiles(ref retval);
-            foreach (EdmListFile file in retval)
+            EdmListFile[] listedFiles = null;
+            batchLister.GetFiles(ref listedFiles);
+            foreach (EdmListFile file in listedFiles)
             {
                 CheckUserCancellation();
 
@@ -2074,16 +2074,16 @@ namespace epdmconnector
                 _epdm = epdm;
             }
 
-            public EdmUnlockOpReply MsgBox(EdmUnlockOpMsg mssge, int docId, int projID, string path, ref EdmUnlockErrInfo err)
+            public EdmUnlockOpReply MsgBox(EdmUnlockOpMsg message, int docId, int projID, string path, ref EdmUnlockErrInfo err)
             {
                 //EdmUnlockErrInfo error has properties mlID and mbsVarName that provide more information about the conflict. 
                 //This error report contains information about the metadata card variable concerned by the conflict (value of mlID : 200) 
                 //and its name (mbsVarName contains "SWE\Error").
 
-                _logger.Error($"MsgBox: message: {mssge}, docId: {docId} projId: {projID} path: {path} variable: {err.mbsVarName}.");
+                _logger.Error($"MsgBox: message: {message}, docId: {docId} projId: {projID} path: {path} variable: {err.mbsVarName}.");
                 // Check-in errors are retried when the user chooses to go on, and abort the unlock
                 // otherwise.
-                if (_epdm.UserInteractionProvider.AskUserAboutError(ResourceHelper.GetResourceString("SwPDMFileCheckinIssue", path), GetMessageDescr(mssge), false))
+                if (_epdm.UserInteractionProvider.AskUserAboutError(ResourceHelper.GetResourceString("SwPDMFileCheckinIssue", path), GetMessageDescr(message), false))
                 {
                     return EdmUnlockOpReply.EdmUnlockReply_Retry;
                 }

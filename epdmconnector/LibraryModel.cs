@@ -71,13 +71,13 @@ namespace epdmconnector
             {
                 List<EdaPurchasedPartModel> searchResults =
                     new List<EdaPurchasedPartModel>(partsList.Count);
-                foreach (var s in partsList)
+                foreach (var missingPart in partsList)
                 {
-                    var res = this.EdaLibrary.SearchPartByManufacturerAndReference(s.Manufacturer, s.Reference);
+                    var foundPart = this.EdaLibrary.SearchPartByManufacturerAndReference(missingPart.Manufacturer, missingPart.Reference);
                     // Parts the library cannot find by manufacturer and reference are dropped
                     // here; they are not reported back to the caller.
-                    if (res != null)
-                        searchResults.Add(res);
+                    if (foundPart != null)
+                        searchResults.Add(foundPart);
                 }
                 parts = searchResults;
             }

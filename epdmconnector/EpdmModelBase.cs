@@ -164,20 +164,20 @@ namespace epdmconnector
             if (values != null)
             {
                 logger.Debug($"{nameof(WriteVariables)}: Object: {this}: Variables: {StringUtil.DictionaryToString(values)}");
-                foreach (var k in values)
+                foreach (var pair in values)
                 {
                     try
                     {
-                        object value = k.Value;
+                        object value = pair.Value;
                         // Each key is written on its own so one failing field does not stop the
                         // rest; the loop goes on unless the user chooses to abort.
-                        varEnum.SetVar(k.Key, "", ref value, false);
+                        varEnum.SetVar(pair.Key, "", ref value, false);
                     }
                     catch (Exception ex)
                     {
                         isErrorInChange = true;
-                        logger.Error($"Failed to update field {k.Key} with value {k.Value}. Exception: {ex}");
-                        if (!this.Connection.UserInteractionProvider.AskUserAboutError("UpdatePropertyError", $"{k.Key} with value {k.Value}. Issue: {ex.ToString()}"))
+                        logger.Error($"Failed to update field {pair.Key} with value {pair.Value}. Exception: {ex}");
+                        if (!this.Connection.UserInteractionProvider.AskUserAboutError("UpdatePropertyError", $"{pair.Key} with value {pair.Value}. Issue: {ex.ToString()}"))
                         {
                             // Throwing here skips Flush and CloseFile, so values already set in
                             // this call are not flushed by this method.

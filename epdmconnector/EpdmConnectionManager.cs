@@ -7,7 +7,6 @@ using SW.Common.Configs.Sections;
 using SW.Common.Exceptions;
 using SW.Common.FileReferences;
 using SW.Common.Helpers;
-using SW.Common.Helpers.Validate;
 using SW.Common.Interfaces;
 using SW.Common.Logger;
 using System;

@@ -7,11 +7,9 @@ using SW.Common;
 using SW.Common.Configs;
 using SW.Common.Configs.Sections;
 using SW.Common.Exceptions;
-using SW.Common.Extensions;
 using SW.Common.Helpers;
 using SW.Common.Interfaces;
 using SW.Common.Logger;
-using SW.Common.ApplicationFactory;
 
 namespace epdmconnector
 {

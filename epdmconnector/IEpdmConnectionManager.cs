@@ -4,7 +4,6 @@ using SW.Common;
 using SW.Common.Bom;
 using SW.Common.Configs.Sections;
 using SW.Common.FileReferences;
-using SW.Common.Logging;
 using System.Collections.Generic;
 
 namespace epdmconnector

@@ -8,7 +8,6 @@ using SW.Common;
 using SW.Common.Configs.Sections;
 using SW.Common.Exceptions;
 using SW.Common.FileReferences;
-using SW.Common.Extensions;
 using SW.Common.Interfaces;
 using SW.Common.Logger;
 using SW.Common.Helpers;

@@ -17,7 +17,6 @@ using SW.Common.Configs.Sections;
 using SW.Common.Enums;
 using SW.Common.Exceptions;
 using SW.Common.Helpers;
-using SW.Common.Strings;
 using ILog = SW.Common.Interfaces.ILog;
 using LogManager = SW.Common.Logger.LogManager;
 

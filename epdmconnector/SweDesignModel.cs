@@ -16,7 +16,6 @@ using SW.Common.Configs.Sections;
 using SW.Common.Enums;
 using SW.Common.Exceptions;
 using SW.Common.FileReferences;
-using SW.Common.Helpers.Validate;
 using SW.Common.Interfaces;
 using SW.Common.Logger;
 

@@ -6,7 +6,6 @@ using SW.Common.Configs.Sections;
 using SW.Common.Exceptions;
 using SW.Common.Helpers;
 using SW.Common.ModuleBase;
-using SW.Common.SolidworksThread;
 
 namespace epdmconnector.ModulesCommon
 {

@@ -28,7 +28,7 @@ namespace epdmconnector
         /// <summary>
         /// Identifier of the project currently open, as an int like the projectId parameters below.
         /// </summary>
-        int EwProjectCurrent { get; }
+        int CurrentProjectId { get; }
         List<EwProjectLocationX> Locations { get; }
         bool GetExportOnePdfPerBookSetting(int projectId);
         void ExportProjectPdf(int projectId, string fullPathToPDF, bool pdfPerBook, bool useSWEExportSettings);

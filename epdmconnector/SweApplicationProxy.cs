@@ -151,7 +151,7 @@ namespace epdmconnector
             }
         }
 
-        public int EwProjectCurrent => SweProject.getID();
+        public int CurrentProjectId => SweProject.getID();
 
         public bool GetExportOnePdfPerBookSetting(int projectId)
         {

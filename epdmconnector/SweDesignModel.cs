@@ -59,7 +59,7 @@ namespace epdmconnector {
             // An id of 0 means the project currently open in SWE. Only an id above 0 gets the COM
             // project and loads metadata. Below 0, _sweProject stays null and most members that
             // use it will fail.
-            if (ProjectId == 0) ProjectId = SweImplementation.EwProjectCurrent;
+            if (ProjectId == 0) ProjectId = SweImplementation.CurrentProjectId;
             logger.Debug($"{nameof(SweDesignModel)}: {ProjectId}");
 
             if (ProjectId > 0) {

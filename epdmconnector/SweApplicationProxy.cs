@@ -318,9 +318,9 @@ namespace epdmconnector
             // just created and made current.
             _sweProject = null;
             // The name is quoted, so a name with spaces stays one argument of the command line.
-            string ncommand = "ewNewProjectNoProperties \"" + projectName + "\" EN";
-            logger.Debug("SweApplication.runCommand(" + ncommand + ")");
-            SweApplication.runCommand(ncommand);
+            string command = "ewNewProjectNoProperties \"" + projectName + "\" EN";
+            logger.Debug("SweApplication.runCommand(" + command + ")");
+            SweApplication.runCommand(command);
             logger.Debug("SweProject.setName" + projectName);
             SweProject.setName(projectName);
             logger.Debug("SweProject.update");
@@ -594,14 +594,11 @@ namespace epdmconnector
 
                     return value;
                 case SsaSettingCode.CatalogDatabaseServerName:
-                    value = GetExpandedSettingValue("CatalogDbName", true);
-                    return value;
+                    return GetExpandedSettingValue("CatalogDbName", true);
                 case SsaSettingCode.CatalogCableDatabaseServerName:
-                    value = GetExpandedSettingValue("CableCatalogDbName", true);
-                    return value;
+                    return GetExpandedSettingValue("CableCatalogDbName", true);
                 case SsaSettingCode.ClassificationDatabaseServerName:
-                    value = GetExpandedSettingValue("ClassificationDbName", true);
-                    return value;
+                    return GetExpandedSettingValue("ClassificationDbName", true);
                 default:
                     throw new NotImplementedException();
             }
@@ -664,9 +661,9 @@ namespace epdmconnector
 
         public IEnumerable<EwProjectFileX> Files()
         {
-            EwProjectFileManagerX iewProjectFileManagerX = SweProject.getEwProjectFileManager(out errcode);
-            object[] swFiles = iewProjectFileManagerX.getEwProjectFileArray(out errcode);
-            SweHelper.CheckSWEError(errcode, nameof(iewProjectFileManagerX.getEwProjectFileArray),
+            EwProjectFileManagerX fileManager = SweProject.getEwProjectFileManager(out errcode);
+            object[] swFiles = fileManager.getEwProjectFileArray(out errcode);
+            SweHelper.CheckSWEError(errcode, nameof(fileManager.getEwProjectFileArray),
                 false);
             // Elements that are not project files become null through the "as" cast.
             return swFiles.Select(p => p as EwProjectFileX);
@@ -687,7 +684,7 @@ namespace epdmconnector
         /// This only reports whether a project is cached; it is true before the first read and
         /// after a reset.
         /// </summary>
-        public bool IsDeleted => _sweProject == null;
+        public bool IsProjectUncached => _sweProject == null;
 
         public List<EwProjectLocationX> Locations
         {
@@ -756,7 +753,6 @@ namespace epdmconnector
         public bool LaunchSwe()
         {
             logger.Debug("Trying to Launch SWE");
-            bool launched = false;
             try
             {
                 EwInteropFactoryX interopFactory = null;
@@ -782,7 +778,7 @@ namespace epdmconnector
                     @"\bin\SOLIDWORKSElectrical.exe", "");
 
                 // First attempt after 3 seconds, then up to 20 more checks at 3-second intervals,
-                // about one minute in all; launched stays false when the object never appears.
+                // about one minute in all; false is returned when the object never appears.
                 Thread.Sleep(3000);
                 for (int i = 1; i <= 20 /*60s*/; i++)
                 {
@@ -809,7 +805,7 @@ namespace epdmconnector
                 logger.Debug(ex.ToString());
             }
 
-            return launched;
+            return false;
         }
 
         public string PathTo3DParts => SweEnvironment.getSOLIDWORKSFolderPath();
@@ -826,20 +822,20 @@ namespace epdmconnector
             // The list is cleared and refilled: part classes first, then cable classes.
             classificationInfos.Clear();
             EwErrorCode errorCode = EwErrorCode.EW_UNDEFINED_ERROR;
-            EwClassificationManagerX iEwClassificationManagerX = SweEnvironment.getEwClassificationManager(out errorCode);
-            ReadClassificationTypeInfo(iEwClassificationManagerX, classificationInfos, SweLibraryType.Part);
-            ReadClassificationTypeInfo(iEwClassificationManagerX, classificationInfos, SweLibraryType.Cable);
+            EwClassificationManagerX classificationManager = SweEnvironment.getEwClassificationManager(out errorCode);
+            ReadClassificationTypeInfo(classificationManager, classificationInfos, SweLibraryType.Part);
+            ReadClassificationTypeInfo(classificationManager, classificationInfos, SweLibraryType.Cable);
             logger.Debug($"Read {classificationInfos.Count} classes");
         }
 
-        private static void ReadClassificationTypeInfo(IEwClassificationManagerX iEwClassificationManagerX,
+        private static void ReadClassificationTypeInfo(IEwClassificationManagerX classificationManager,
             List<ClassificationInfo> classificationInfos,
             SweLibraryType classificationType)
         {
             EwErrorCode errorCode;
             EwClassificationType swClassificationType = classificationType == SweLibraryType.Part ? EwClassificationType.swClassificationTypePart : EwClassificationType.swClassificationTypeCable;
             dynamic classList =
-                iEwClassificationManagerX.getEwClassification(swClassificationType, out errorCode)
+                classificationManager.getEwClassification(swClassificationType, out errorCode)
                     .getEwClassArray(out errorCode);
             foreach (IEwClassX c in classList)
             {

@@ -19,7 +19,7 @@ namespace epdmconnector
         /// </summary>
         private string _currentLanguage = "en";
      
-        protected ILog bd = LogManager.GetLogger(nameof(EdaBaseFileModel));
+        protected ILog log = LogManager.GetLogger(nameof(EdaBaseFileModel));
 
         #endregion
         #region Constructor

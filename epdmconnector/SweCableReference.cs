@@ -357,7 +357,7 @@ namespace epdmconnector
             // errcode.
             var failedCode = errcode;
             if (failedCode > 0)
-                bd.Warn($"SweUpdateCableProperty {SweId}:{field} finished with errcode {failedCode}, continuing");
+                log.Warn($"SweUpdateCableProperty {SweId}:{field} finished with errcode {failedCode}, continuing");
         }
 
         /// <summary>

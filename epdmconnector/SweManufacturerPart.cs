@@ -480,7 +480,7 @@ namespace epdmconnector
             // code is kept before SweId, whose read sets errcode.
             var failedCode = errcode;
             if (failedCode > 0)
-                bd.Warn($"SweUpdatePartProperty {SweId}:{field} finished with errcode {failedCode}, continuing");
+                log.Warn($"SweUpdatePartProperty {SweId}:{field} finished with errcode {failedCode}, continuing");
         }
 
 

@@ -158,7 +158,7 @@ namespace epdmconnector.Swe
             if (errCode != EwAPI.EwErrorCode.EW_NO_ERROR)
             {
                 var failedCode = errCode;
-                bd.Warn(
+                log.Warn(
                     $"{nameof(GetFieldValue)}: Failed to read property {propertyCode} for SWE File {this.SweId}: {failedCode}");
             }
 
@@ -223,7 +223,7 @@ namespace epdmconnector.Swe
             if (errCode != EwAPI.EwErrorCode.EW_NO_ERROR)
             {
                 var failedCode = errCode;
-                bd.Warn(
+                log.Warn(
                     $"{nameof(SetFieldValue)}: Failed to write property {propertyCode} for SWE File {this.SweId}: {failedCode}");
             }
         }

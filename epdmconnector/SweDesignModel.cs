@@ -31,7 +31,7 @@ namespace epdmconnector {
         private TewzipModel _tewzip = null;
         private PdfModel _design_pdf = null;
 
-        private string ProjectLanguauge = "en";
+        private string defaultLanguage = "en";
 
         private ISweApplicationProxy sweApplicationProxy = null;
 
@@ -75,9 +75,9 @@ namespace epdmconnector {
         public List<EdaBomHeaderModel> GetBomHeaders()
         {
             List<EdaBomHeaderModel> bom_headers = new List<EdaBomHeaderModel>();
-            foreach(var v in BOMHeadersStrategies)
+            foreach(var strategy in BOMHeadersStrategies)
             {
-                bom_headers.AddRange(v.GetBomHeaders());
+                bom_headers.AddRange(strategy.GetBomHeaders());
             }
             return bom_headers;
         }
@@ -112,7 +112,7 @@ namespace epdmconnector {
             
             if (_sweProject == null)
                 return "";
-            var language = ProjectLanguauge;
+            var language = defaultLanguage;
             GetProjectLanguages();
             if (languageList.Count > 0) {
                 language = languageList[0];
@@ -354,7 +354,7 @@ namespace epdmconnector {
                               select _fileConfig.Value;
 
             EwErrorCode err;
-            List<SWERealFileModel> re = new List<SWERealFileModel>();
+            List<SWERealFileModel> customExtracts = new List<SWERealFileModel>();
 
             foreach (EwAPI.EwProjectFileX file in files)
             {
@@ -363,7 +363,7 @@ namespace epdmconnector {
                 // read goes through matching with whatever path comes back.
                 string filePath = file.getFilePath(out err);
                 string fileName = Path.GetFileName(filePath);
-                foreach (var fileConfig in from a in fileConfigs select a)
+                foreach (var fileConfig in fileConfigs)
                 {
                     var fc = (EpdmFileConfiguration)fileConfig;
                    
@@ -378,14 +378,14 @@ namespace epdmconnector {
                             SWERealFileModel ce = new SWERealFileModel(this, file);
                             ce.FilePath = filePath;  
                             ce.PlmConfig = fc.ModelId;
-                            re.Add(ce);
+                            customExtracts.Add(ce);
                         }
                     }
 
                 }
             }
 
-            return re;
+            return customExtracts;
         }
 
         private void SetupBomStrategies()
@@ -585,8 +585,7 @@ namespace epdmconnector {
             string manufacturer = cable.getManufacturer(out err);
             string tag = cable.getTag(out err);
             string location = "";
-            int locationId;
-            locationId = cable.getProperty("cab_loc_id_from", out err);
+            int locationId = cable.getProperty("cab_loc_id_from", out err);
             if (locationId >= 0) {
                 EwProjectLocationX swLocation = locationManager.findEwProjectLocationByID(locationId, out err);
                 if (swLocation != null) {
@@ -855,8 +854,8 @@ namespace epdmconnector {
             this.SweImplementation.OpenProject(this.ProjectId);
         }
 
-        public void ExportPdf(string PathToPdfFolder) {
-            SweImplementation.ExportProjectPdf(ProjectId, PathToPdfFolder, Config.Project.PDFExportPerBook,Config.Project.PDFUseSWESettings);
+        public void ExportPdf(string fullPathToPdf) {
+            SweImplementation.ExportProjectPdf(ProjectId, fullPathToPdf, Config.Project.PDFExportPerBook,Config.Project.PDFUseSWESettings);
         }
         public void ExportAll(bool exportPdf = false) {
             var customPdmConfig = new SW.Common.PDMConfig();
@@ -936,11 +935,11 @@ namespace epdmconnector {
         /// section. Each file model uses its own SweId as the section name.
         /// </summary>
         private static string SweIdFromModel(EdaFileModel edaFileModel) {
-            string shash = "Project";
+            string sectionName = "Project";
             if (edaFileModel != null) {
-                shash = edaFileModel.SweId;
+                sectionName = edaFileModel.SweId;
             }
-            return shash;
+            return sectionName;
         }
 
         internal void SetEpdmFileId(EdaFileModel edaFileModel, int value) {
@@ -1017,7 +1016,7 @@ namespace epdmconnector {
 
 
                 if (string.IsNullOrEmpty(language)) {
-                    language = ProjectLanguauge;
+                    language = defaultLanguage;
                 }
 
 
@@ -1087,7 +1086,7 @@ namespace epdmconnector {
            
             EwErrorCode err = EwErrorCode.EW_NO_ERROR;
             if (string.IsNullOrEmpty(language)) {
-                language = ProjectLanguauge;
+                language = defaultLanguage;
             }
              
             switch (code) {
@@ -1155,14 +1154,14 @@ namespace epdmconnector {
         /// </summary>
         public static SweProperties GetPropertyCodeAndIndex(string field, out int index, out string language) {
             string sIndex = null;
-            var sFields = SW.Common.StringUtil.GetPropertyCodeAndVariable<SweProperties>(field, out sIndex, out language);
+            var property = SW.Common.StringUtil.GetPropertyCodeAndVariable<SweProperties>(field, out sIndex, out language);
             if (!string.IsNullOrEmpty(sIndex)) {
                 // TryParse sets index to 0 on failure, so the expression keeps 0 either way.
                 index = (int.TryParse(sIndex, out index) ? index : 0);
-                return sFields;
+                return property;
             } else {
                 index = -1;
-                return sFields;
+                return property;
             }
         }
 

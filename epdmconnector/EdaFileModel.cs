@@ -18,7 +18,7 @@ namespace epdmconnector
         {
             this.design = design;
         }
-        private string __currentLanguage = "";
+        private string _currentLanguage = "";
         /// <summary>
         /// An empty or blank language falls back to the design's language on each read until a
         /// non-blank value is cached.
@@ -27,14 +27,14 @@ namespace epdmconnector
         {
             get
             {
-                if (string.IsNullOrWhiteSpace(__currentLanguage))
+                if (string.IsNullOrWhiteSpace(_currentLanguage))
                 {
-                    __currentLanguage = design.CurrentLanguage;
+                    _currentLanguage = design.CurrentLanguage;
                 }
-                return __currentLanguage;
+                return _currentLanguage;
             }
 
-            set { __currentLanguage = value; }
+            set { _currentLanguage = value; }
         }
 
         public override int EpdmFileId

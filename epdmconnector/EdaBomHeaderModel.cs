@@ -54,7 +54,7 @@ namespace epdmconnector
             // forceRead.
             if (_bom is null || forceRead)
             {
-                var cfg = design.Config.Boms["Parts"];
+                var cfg = design.Config.Boms[SweDesignModel.PARTS_BOM_CONFIG];
                 _bom = new EdaBom(cfg);
                 // forceRead is passed on so the global BOM accessor can also reload instead of
                 // returning its cached list.
@@ -66,8 +66,7 @@ namespace epdmconnector
                 foreach (var line in globalBom.Lines)
                 {
                     // Lines are added in global BOM order; a rejected line is simply skipped.
-                    bool bomLine = _bomFiltrationStrategy.AcceptBomLine(line, _bomContext);
-                    if (bomLine)
+                    if (_bomFiltrationStrategy.AcceptBomLine(line, _bomContext))
                     {
                         _bom.AddBomLine(line);
                     }

@@ -67,8 +67,8 @@ namespace epdmconnector
 
         private EdaPurchasedPartModel SearchCableReference(string manufacturer, string reference)
         {
-            EwCableReferenceX manufacturerPart = SweImplementation.SweEnvironment.getEwCableReferenceManager(out errcode).findByManufacturerAndReference(manufacturer, reference, out errcode);
-            if (manufacturerPart != null) return new SweCableReference(this, manufacturerPart);
+            EwCableReferenceX cableReference = SweImplementation.SweEnvironment.getEwCableReferenceManager(out errcode).findByManufacturerAndReference(manufacturer, reference, out errcode);
+            if (cableReference != null) return new SweCableReference(this, cableReference);
             return null;
         }
 

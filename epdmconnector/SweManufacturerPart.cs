@@ -140,7 +140,7 @@ namespace epdmconnector
             object result = null;
             // The translated and user data calls report into this local, so they never change the
             // shared errcode.
-            EwAPI.EwErrorCode errcode2;
+            EwAPI.EwErrorCode ignoredErrcode;
             switch (p)
             {
                 case SwePurchasedPartProperties.a2DConnectionLabelSymbolName:
@@ -288,15 +288,15 @@ namespace epdmconnector
                     break;
 
                 case SwePurchasedPartProperties.TranslatedData:
-                    result = swePart.getTranslatedData(channel, CurrentLanguage, out errcode2);
+                    result = swePart.getTranslatedData(channel, CurrentLanguage, out ignoredErrcode);
                     break;
 
                 case SwePurchasedPartProperties.TranslatedDataLang:
-                    result = swePart.getTranslatedData(channel, variable, out errcode2);
+                    result = swePart.getTranslatedData(channel, variable, out ignoredErrcode);
                     break;
 
                 case SwePurchasedPartProperties.UserData:
-                    result = swePart.getUserData(channel, out errcode2);
+                    result = swePart.getUserData(channel, out ignoredErrcode);
                     break;
 
                 // An unrecognised name, including anything parsed as CouldNotParse, throws instead

@@ -67,11 +67,11 @@ namespace epdmconnector
 
             SweBundleProperties prop = StringUtil.GetPropertyCodeAndVariable<SweBundleProperties>(field, out code, out lang);
 
-            int _dataId;
+            int dataIndex;
 
             // A code that is not numeric, or is absent, falls back to 0, the same index the
             // Description cases use.
-            _dataId = int.TryParse(code, out _dataId) ? _dataId : 0;
+            dataIndex = int.TryParse(code, out dataIndex) ? dataIndex : 0;
 
             object ret;
             EwErrorCode err = EwErrorCode.EW_NO_ERROR;
@@ -110,17 +110,17 @@ namespace epdmconnector
                     }
                 case SweBundleProperties.TranslatedData:
                     {
-                        ret = _sweBook.getTranslatedData(_dataId, projectDesign.CurrentLanguage, out err);
+                        ret = _sweBook.getTranslatedData(dataIndex, projectDesign.CurrentLanguage, out err);
                         break;
                     }
                 case SweBundleProperties.TranslatedDataLang:
                     {
-                        ret = _sweBook.getTranslatedData(_dataId, lang, out err);
+                        ret = _sweBook.getTranslatedData(dataIndex, lang, out err);
                         break;
                     }
                 case SweBundleProperties.UserData:
                     {
-                        ret = _sweBook.getUserData(_dataId, out err);
+                        ret = _sweBook.getUserData(dataIndex, out err);
                         break;
                     }
                 case SweBundleProperties.DBField:

@@ -92,11 +92,11 @@ namespace epdmconnector
             String lang;
             SweLocationProperties prop = StringUtil.GetPropertyCodeAndVariable<SweLocationProperties>(field, out code, out lang);
 
-            int _dataId;
+            int dataIndex;
 
             // A code that is not a number, or is missing, becomes index 0. For UserData and the
             // TranslatedData cases, "abc" and "0" therefore read the same slot.
-            _dataId = int.TryParse(code, out _dataId) ? _dataId : 0;
+            dataIndex = int.TryParse(code, out dataIndex) ? dataIndex : 0;
 
             logger.Debug("Reading SWE Location property " + field);
 
@@ -137,17 +137,17 @@ namespace epdmconnector
                     }
                 case SweLocationProperties.TranslatedData:
                     {
-                        ret = Location.getTranslatedData(_dataId, CurrentLanguage, out errCode);
+                        ret = Location.getTranslatedData(dataIndex, CurrentLanguage, out errCode);
                         break;
                     }
                 case SweLocationProperties.TranslatedDataLang:
                     {
-                        ret = Location.getTranslatedData(_dataId, lang, out errCode);
+                        ret = Location.getTranslatedData(dataIndex, lang, out errCode);
                         break;
                     }
                 case SweLocationProperties.UserData:
                     {
-                        ret = Location.getUserData(_dataId, out errCode);
+                        ret = Location.getUserData(dataIndex, out errCode);
                         break;
                     }
                 case SweLocationProperties.DBField:

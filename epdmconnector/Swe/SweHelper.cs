@@ -18,9 +18,8 @@ namespace epdmconnector.Swe
         {
             if (errorCode != EW_NO_ERROR)
             {
-                string errorStatus = String.Empty;
                 string errorString = Enum.GetName(typeof(EwAPI.EwErrorCode), errorCode);
-                errorStatus = "SWE returned error in context of opertaion'" + context + "'. Error: " + errorString;
+                string errorStatus = "SWE returned error in context of opertaion'" + context + "'. Error: " + errorString;
                 log.Debug(errorStatus);
                 if (throwException)
                 {

@@ -357,9 +357,9 @@ namespace epdmconnector
                 // their values.
                 if (file.EdaFile is epdmconnector.Swe.SWERealFileModel && file.IsLinked)
                 {
-                    var es_file = file.EdaFile as epdmconnector.Swe.SWERealFileModel;
-                    _logger.Debug("Updating properties of SWE file " + es_file.FilePath);
-                    es_file.UpdateFileProperties(
+                    var sweFile = file.EdaFile as epdmconnector.Swe.SWERealFileModel;
+                    _logger.Debug("Updating properties of SWE file " + sweFile.FilePath);
+                    sweFile.UpdateFileProperties(
                         file.ValuesFromSwPdm(EpdmFieldDirection.FullIn)
                          );
 

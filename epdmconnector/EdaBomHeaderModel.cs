@@ -14,7 +14,6 @@ namespace epdmconnector
         private readonly Swe.BomFiltrationStrategy _bomFiltrationStrategy;
         protected internal BomBase _bom;
         private SweLocation location;
-        private long location_id;
         private string _assembly3DPath;
         private ILog logger = LogManager.GetLogger(typeof(EdaBomHeaderModel).Name);
         private Dictionary<string, object> _bomContext = new Dictionary<string, object>();

@@ -252,7 +252,7 @@ namespace epdmconnector
                     // configuration wins.
                     result[field.Name] = re.EvaluateRule(field.Value, true);
                 }
-                catch (Exception ex)
+                catch (Exception)
                 {
                     logger.Error("Failed to evaluate field " + field.Name + " with " + field.Value + " for " + ToString("S"));
                     // The error is logged with the field and object, then rethrown unchanged, so

@@ -29,7 +29,6 @@ namespace epdmconnector {
         public const string BOM_TYPE_DESIGN = "Design";
         ILog logger = SW.Common.Logger.LogManager.GetLogger("sweDesign");
         private TewzipModel _tewzip = null;
-        private PdfModel _design_pdf = null;
 
         private string defaultLanguage = "en";
 
@@ -37,7 +36,6 @@ namespace epdmconnector {
 
         private List<DrawingModel> drawings;
         private List<PdfModel> PDFs;
-        private List<EdaBomHeaderModel> bom_headers;
 
 
         private EwProjectX _sweProject = null;

@@ -8,8 +8,6 @@ namespace search
 {
 	public class SearchModule : SWPDMModule
 	{
-		SweDesignModel design;
-		ProjectModel projectModel;
 
 		/// <summary>
 		/// Main is marked STAThread because the search dialog is shown from this thread.

@@ -39,7 +39,6 @@ namespace SSA.Helpers
 		private static string BOM_PARTS = "Parts";
 		private static string BOM_CABLES = "Cables";
 		private static string LIBRARY_FOLDER = "LibraryFolder";
-		private static RegistryView _registryView= RegistryView.Default;
 		
 		/// <summary>
 		/// The path must begin with a registry root key name. The key is created if it is missing.

@@ -110,8 +110,8 @@ namespace epdmconnector
         public override object GetFieldValue(string field)
         {
             object result = null;
-            var p = StringUtil.GetPropertyCodeAndVariable<SweCableReferenceProperties>(field, out string code, out string variable);
-            switch (p)
+            var property = StringUtil.GetPropertyCodeAndVariable<SweCableReferenceProperties>(field, out string code, out string variable);
+            switch (property)
             {
                 case SweCableReferenceProperties.ArticleNumber:
                     result = swePart.getArticleNumber(out errcode);
@@ -241,10 +241,10 @@ namespace epdmconnector
         /// </summary>
         public override void SetFieldValue(string field, object value)
         {
-            var p = StringUtil.GetPropertyCodeAndVariable<SweCableReferenceProperties>(field, out string code, out string variable);
+            var property = StringUtil.GetPropertyCodeAndVariable<SweCableReferenceProperties>(field, out string code, out string variable);
             // A branch that writes nothing leaves no code from an earlier call.
             errcode = EwAPI.EwErrorCode.EW_NO_ERROR;
-            switch (p)
+            switch (property)
             {
                 case SweCableReferenceProperties.ArticleNumber:
                     errcode = swePart.setArticleNumber(value.ToString());
@@ -257,7 +257,7 @@ namespace epdmconnector
                 // CableType and Serie are read-only for cables, although Serie can be written for
                 // purchased parts.
                 case SweCableReferenceProperties.CableType:
-                    throw new ArgumentException($"Swe Cable property {p} is Readonly");
+                    throw new ArgumentException($"Swe Cable property {property} is Readonly");
 
                 case SweCableReferenceProperties.ClassNodeID:
                     errcode = swePart.setClassNodeID(Convert.ToInt32(value.ToString()));
@@ -268,10 +268,10 @@ namespace epdmconnector
                     break;
 
                 case SweCableReferenceProperties.CreationDate:
-                    throw new ArgumentException($"Swe Cable property {p} is Readonly");
+                    throw new ArgumentException($"Swe Cable property {property} is Readonly");
 
                 case SweCableReferenceProperties.Creator:
-                    throw new ArgumentException($"Swe Cable property {p} is Readonly");
+                    throw new ArgumentException($"Swe Cable property {property} is Readonly");
 
                 case SweCableReferenceProperties.Description:
                     errcode = swePart.setDescription(CurrentLanguage, value.ToString());
@@ -306,7 +306,7 @@ namespace epdmconnector
                     break;
 
                 case SweCableReferenceProperties.ModificationDate:
-                    throw new ArgumentException($"Swe Cable property {p} is Readonly");
+                    throw new ArgumentException($"Swe Cable property {property} is Readonly");
 
                 case SweCableReferenceProperties.Reference:
                     errcode = swePart.setReference(value.ToString().Trim());
@@ -317,7 +317,7 @@ namespace epdmconnector
                     break;
 
                 case SweCableReferenceProperties.Serie:
-                    throw new ArgumentException($"Swe Cable property {p} is Readonly");
+                    throw new ArgumentException($"Swe Cable property {property} is Readonly");
 
                 case SweCableReferenceProperties.Standard:
                     errcode = swePart.setStandard(value.ToString());

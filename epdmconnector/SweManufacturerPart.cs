@@ -133,7 +133,7 @@ namespace epdmconnector
         public override object GetFieldValue(string field)
         {
             string code, variable;
-            var p = StringUtil.GetPropertyCodeAndVariable<SwePurchasedPartProperties>(field, out code, out variable);
+            var property = StringUtil.GetPropertyCodeAndVariable<SwePurchasedPartProperties>(field, out code, out variable);
             // A code that is not a number leaves channel at 0, so Value, TranslatedData and
             // UserData then read channel 0.
             Int32.TryParse(code, out int channel);
@@ -141,7 +141,7 @@ namespace epdmconnector
             // The translated and user data calls report into this local, so they never change the
             // shared errcode.
             EwAPI.EwErrorCode ignoredErrcode;
-            switch (p)
+            switch (property)
             {
                 case SwePurchasedPartProperties.a2DConnectionLabelSymbolName:
                     result = swePart.get2DConnectionLabelSymbolName(out errcode);
@@ -317,12 +317,12 @@ namespace epdmconnector
         public override void SetFieldValue(string field, object value)
         {
             string code, variable;
-            var p = StringUtil.GetPropertyCodeAndVariable<SwePurchasedPartProperties>(field, out code, out variable);
+            var property = StringUtil.GetPropertyCodeAndVariable<SwePurchasedPartProperties>(field, out code, out variable);
             // Same rule as for reading: a non-numeric code means channel 0.
             Int32.TryParse(code, out int channel);
             // A branch that writes nothing leaves no code from an earlier call.
             errcode = EwAPI.EwErrorCode.EW_NO_ERROR;
-            switch (p)
+            switch (property)
             {
                 case SwePurchasedPartProperties.a2DConnectionLabelSymbolName:
                     errcode = swePart.set2DConnectionLabelSymbolName(value.ToString());
@@ -365,10 +365,10 @@ namespace epdmconnector
                 // Date, creator and type fields are read-only and throw, rather than being
                 // silently ignored.
                 case SwePurchasedPartProperties.CreationDate:
-                    throw new ArgumentException($"Swe Part property {p} is Readonly");
+                    throw new ArgumentException($"Swe Part property {property} is Readonly");
 
                 case SwePurchasedPartProperties.Creator:
-                    throw new ArgumentException($"Swe Part property {p} is Readonly");
+                    throw new ArgumentException($"Swe Part property {property} is Readonly");
 
                 case SwePurchasedPartProperties.Depth:
                     errcode = swePart.setDepth(Convert.ToDouble(value.ToString()));
@@ -401,7 +401,7 @@ namespace epdmconnector
                     break;
 
                 case SwePurchasedPartProperties.ModificationDate:
-                    throw new ArgumentException($"Swe Part property {p} is Readonly");
+                    throw new ArgumentException($"Swe Part property {property} is Readonly");
 
                 case SwePurchasedPartProperties.Reference:
                     errcode = swePart.setReference(value.ToString().Trim());
@@ -428,7 +428,7 @@ namespace epdmconnector
                     break;
 
                 case SwePurchasedPartProperties.Type:
-                    throw new ArgumentException($"Swe Part property {p} is Readonly");
+                    throw new ArgumentException($"Swe Part property {property} is Readonly");
 
                 case SwePurchasedPartProperties.UseFrequency:
                     errcode = swePart.setUseFrequency(value.ToString());
